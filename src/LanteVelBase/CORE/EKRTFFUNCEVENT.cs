@@ -1,0 +1,7 @@
+using BraviTo;
+
+
+namespace BeldeDex
+{
+  public delegate void EkUDFOnCalculate(object Sender, EkUDFEventArgs e);
+}
