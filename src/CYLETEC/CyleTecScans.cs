@@ -10,7 +10,7 @@ namespace LanteVel
 	{
 
 		#region ==================== IMPLEMENTATION PRIVATE DATA FIELDS SECTION ======
-		protected internal CyleTec
+		protected internal EkRtf
 			FOwnerReport;
 		protected internal int
 			FScanPnt;
@@ -299,12 +299,12 @@ namespace LanteVel
 		}
 
 		[Browsable(false)]
-		public CyleTec OwnerReport
+		public EkRtf OwnerReport
 		{
 		
  			get 
 			{
-				CyleTec Result;
+				EkRtf Result;
 				Result = FOwnerReport;
 				return Result;
 			}
@@ -355,7 +355,7 @@ namespace LanteVel
 		#region ==================== IMPLEMENTATION SECTION ==============
 
 		protected internal EkScanInfo(
-			CyleTec OwnerReport
+			EkRtf OwnerReport
 			,int m_pnt
 			,int m_cmpos
 			,int n
@@ -420,7 +420,7 @@ namespace LanteVel
 
 		#region ==================== IMPLEMENTATION PRIVATE DATA FIELDS SECTION ======
 
-		protected internal CyleTec
+		protected internal EkRtf
 			FOwnerReport;
 
 		protected internal ushort FScCount;
@@ -556,12 +556,12 @@ namespace LanteVel
 		}
 
 		[Browsable(false)]
-		public CyleTec OwnerReport
+		public EkRtf OwnerReport
 		{
 		
  			get 
 			{
-				CyleTec Result;
+				EkRtf Result;
 				Result = FOwnerReport;
 				return Result;
 			}
@@ -612,7 +612,7 @@ namespace LanteVel
 		}//GetScanEntryPnt
 
 
-		public EkScans( CyleTec OwnerReport )
+		public EkScans( EkRtf OwnerReport )
 		{
 			FOwnerReport=OwnerReport;
 

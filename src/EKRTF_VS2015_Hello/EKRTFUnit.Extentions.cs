@@ -6,7 +6,6 @@ using System.Drawing;
 
 using AldaTec;
 using BraviTo;
-using EkRtfCollections;
 
 
 using EkGeneric = System.Object;
@@ -21,7 +20,6 @@ using EkDbf = AldaTec.EkBaseReport;
 using EkDbfStruct = AldaTec.EkBaseReport;
 using EkTable = System.Data.DataTable;
 using EkRecord = System.Data.DataRow;
-using EkTableList = AldaTec.EkDefaultDictionarySimple;
 
 using EkFunctions = System.Delegate;
 using EkFunctionLibrary = System.Delegate;
@@ -31,7 +29,6 @@ using EkUDF = System.Object;
 
 using EkMemo = System.Text.StringBuilder;
 
-using EkStringList = EkRtfCollections.TDynamicStringArray;
 
 using EkByteArray = System.Object;
 
@@ -249,7 +246,7 @@ namespace LanteVel
                         MyCreated[MyCount - 1] = ArgStack[ArgStackPos];
                         break;
                     default:
-                        CmStream.Position += (uint)CmSkip; // Skip unnecessary data
+                        CmStream.Position += CmSkip; // Skip unnecessary data
                         break;
                 }
             } while ((udfn != endnumber) || (iifc != iifcommandnumber)); // Execute UDF only if it is end of expression
@@ -674,7 +671,7 @@ namespace LanteVel
                         while (CmLastId != -14)
                         {
                             CmReadItemInfo();
-                            CmStream.Position += (uint)CmSkip;
+                            CmStream.Position += CmSkip;
                         };
                         break;
                     case -16: // Raw Control string
@@ -683,7 +680,7 @@ namespace LanteVel
                         fTempPar += CountStringBalanceEmp(SRC);
                         break;
                     default:
-                        CmStream.Position += (uint)CmSkip;
+                        CmStream.Position += CmSkip;
                         break;
                 }
             }
@@ -779,14 +776,14 @@ namespace LanteVel
                                     CmReadItemInfo();
                                     if ((CmLastId == -3)||(CmLastId == -21)) fBalance++;
                                     if ((CmLastId == -4)) fBalance--;
-                                    CmStream.Position += (uint)CmSkip;
+                                    CmStream.Position += CmSkip;
                                 }
                                 break;
                             case -11: // ScanEntry
                                 CmReadScanEntryItem(ref fldoutstr, ref MPar, ref Mn);
                                 break;
                             default:
-                                  CmStream.Position += (uint)CmSkip;
+                                  CmStream.Position += CmSkip;
                                   break;
                         }
                 }
@@ -852,7 +849,7 @@ namespace LanteVel
                                  CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
                              } else
                              {
-                                 CmStream.Position += (uint)CmSkip;
+                                 CmStream.Position += CmSkip;
                              }
                          };
                          fBalance += CountStringBalance(MPar);
@@ -873,7 +870,7 @@ namespace LanteVel
                          while (CmLastId != -14)
                          {
                              CmReadItemInfo();
-                             CmStream.Position += (uint)CmSkip;
+                             CmStream.Position += CmSkip;
                          };
                          break;
                      case -16: // Raw Control string
@@ -882,7 +879,7 @@ namespace LanteVel
                          fBalance += CountStringBalance(tst);
                          break;
                      default:
-                         CmStream.Position += (uint)CmSkip;
+                         CmStream.Position += CmSkip;
                          break;
                  }
               } while (!SkipRest);
@@ -1001,7 +998,7 @@ namespace LanteVel
                         while ( CmLastId != -14)
                         {
                             CmReadItemInfo();
-                            CmStream.Position += (uint)CmSkip;
+                            CmStream.Position += CmSkip;
                         };
                         break;
                     case -16: // Raw Control string
@@ -1010,7 +1007,7 @@ namespace LanteVel
                         tst += CountStringBalanceEmp(s);
                         break;
                     default:
-                        CmStream.Position += (uint)CmSkip;
+                        CmStream.Position += CmSkip;
                         break;
                 }
             }
@@ -1044,11 +1041,11 @@ namespace LanteVel
                        CmReadScanFooterItem(ref fldoutstr, ref MPar, ref Mn);
                        break;
                     case -13:
-                       CmStream.Position += (uint)CmSkip;
+                       CmStream.Position += CmSkip;
                        while (CmLastId != -14)
                        {
                            CmReadItemInfo();
-                           CmStream.Position += (uint)CmSkip;
+                           CmStream.Position += CmSkip;
                        }
                        test = false;
                        break;
@@ -1064,7 +1061,7 @@ namespace LanteVel
                         CmReadIfItem(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
                         break;
                     default:
-                        CmStream.Position += (uint)CmSkip;
+                        CmStream.Position += CmSkip;
                         test = false;
                         break;
                             

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using EkRtfExtApi;
 using AldaTec;
 using BraviTo;
 using EkRtfLanguage;

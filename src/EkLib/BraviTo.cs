@@ -1,6 +1,5 @@
 namespace BraviTo
 {
-  public enum EkUDFResultType { udfrNil, udfrInteger, udfrBoolean, udfrFloat, udfrString, udfrDateTime, udfrCurrency, udfrTable, udfrDetail, udfrEkReportVariable, udfrUnknown, udfrVoid };
 
   public sealed class BraviTo
   {

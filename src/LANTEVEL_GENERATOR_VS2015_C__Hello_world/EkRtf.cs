@@ -4,13 +4,9 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Data;
 using System.ComponentModel;
-using EkRtfUtils;
 using BraviTo;
 using AldaTec;
-using EkRtfScans;
 using BeldeDex;
-using EkFormat;
-using EkMain;
 
 
 namespace LanteVel

@@ -1,11 +1,8 @@
 using System;
 using System.Windows.Forms;
-using EkRtfUtils;
 using BraviTo;
 using AldaTec;
-using EkRtfScans;
 using BeldeDex;
-using EkFormat;
 
 namespace BeldeDex
 {

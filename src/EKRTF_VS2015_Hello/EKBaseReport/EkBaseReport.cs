@@ -1962,7 +1962,7 @@ namespace AldaTec
           }
           if (!Increment && name == ' ')
             Letter = false;
-          if (Letter && name != '(' && name != ':' && name != '.')
+          if ((Letter && name != '(' && name != ':' && name != '.') || (Increment && ch == ' '))
           {
             if (Increment)
             {
@@ -2393,6 +2393,7 @@ namespace AldaTec
             sbc.Add(Ftmpitem);
           } //Unary
           FPositionInfo = " error after ";
+          cTmp = cTmp.TrimStart();
           if (cTmp.Length > 0)
           {
             char ch = cTmp[0];
@@ -2949,7 +2950,7 @@ namespace AldaTec
       string Name1 = Name.Trim();
       if (FVarList.ContainsKey(Name1))
         throw new Exception("Can't add report variable " + Name + " - variable already exists");
-      FVarList.Add(Name1, new EkReportVariable(this, Name1, Value, EkDataType.dtString));
+      FVarList.Add(Name1, new EkReportVariable(this, Name1, Value, EkDataType.ekdtString));
     }
 
     public void CreateVar(string Name, double Value)
@@ -2968,7 +2969,7 @@ namespace AldaTec
           st = new string(apst);
         }
       }
-      FVarList.Add(Name1, new EkReportVariable(this, Name1, st, EkDataType.dtFloat));
+      FVarList.Add(Name1, new EkReportVariable(this, Name1, st, EkDataType.ekdtNumber));
     }
 
     public void CreateVar(string Name, DateTime Value, bool IgnoreTime)
@@ -2977,9 +2978,9 @@ namespace AldaTec
       if (FVarList.ContainsKey(Name1))
         throw new Exception("Can't add report variable " + Name + " - variable already exists");
       if (IgnoreTime)
-        FVarList.Add(Name1, new EkReportVariable(this, Name1, AldaTec.DateToVarStr(Value), EkDataType.dtDate));
+        FVarList.Add(Name1, new EkReportVariable(this, Name1, AldaTec.DateToVarStr(Value), EkDataType.ekdtDateTime));
       else
-        FVarList.Add(Name1, new EkReportVariable(this, Name1, AldaTec.DateTimeToVarStr(Value), EkDataType.dtDate));
+        FVarList.Add(Name1, new EkReportVariable(this, Name1, AldaTec.DateTimeToVarStr(Value), EkDataType.ekdtDateTime));
     }
 
     public void CreateVar(string Name, bool Value)
@@ -2988,9 +2989,9 @@ namespace AldaTec
       if (FVarList.ContainsKey(Name1))
         throw new Exception("Can't add report variable " + Name + " - variable already exists");
       if (Value)
-        FVarList.Add(Name1, new EkReportVariable(this, Name1, FTrueValue, EkDataType.dtBoolean));
+        FVarList.Add(Name1, new EkReportVariable(this, Name1, FTrueValue, EkDataType.ekdtBoolean));
       else
-        FVarList.Add(Name1, new EkReportVariable(this, Name1, FFalseValue, EkDataType.dtBoolean));
+        FVarList.Add(Name1, new EkReportVariable(this, Name1, FFalseValue, EkDataType.ekdtBoolean));
     }
 
     public void FreeVar(string Name)

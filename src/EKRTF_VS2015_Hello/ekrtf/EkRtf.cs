@@ -1,5 +1,3 @@
-using BraviTo.Extensions;
-using EkRtfResult;
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;

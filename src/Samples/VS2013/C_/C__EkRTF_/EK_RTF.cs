@@ -31,7 +31,7 @@ namespace LanteVel
 					}
 				}
 
-				if (UDFList.Functions[udfnumber].OnCalculate != null)
+				if (UDFList.Functions[udfnumber].get_OnCalculate() != null)
 				{
 					EkUDFEventArgs e = new EkUDFEventArgs();
 
@@ -39,7 +39,7 @@ namespace LanteVel
 					e.ArgCount = ArgCount;
 					e.UDFResult = UDFResult;
 
-					UDFList.Functions[udfnumber].OnCalculate(this, e);
+					UDFList.Functions[udfnumber].get_OnCalculate()(this, e);
 					UDFResult = e.UDFResult;
 				}
 			}
@@ -364,7 +364,7 @@ namespace LanteVel
 			}
 			if (Scs.ScLevel > 0)
 			{
-				if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, TEkSpecWords.wsElsif])
+				if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, EkRules.eklngElsIf])
 				{
 					throw new Exception("Error: \"elseif\" is not expected: " + fldname);
 				}
@@ -421,7 +421,7 @@ namespace LanteVel
 			}
 			if (Scs.ScLevel > 0)
 			{
-				if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, TEkSpecWords.wsElse])
+				if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, EkRules.eklngElse])
 				{
 					throw new Exception("Error: \"else\" is not expected: " + fldname);
 				}
@@ -501,7 +501,7 @@ namespace LanteVel
 			}
 			if (Scs.ScLevel > 0)
 			{
-				if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, TEkSpecWords.wsEndif])
+				if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, EkRules.eklngEndIf])
 				{
 					throw new Exception("Error: \"endif\" is not expected: " + fldname);
 				}
