@@ -374,7 +374,7 @@ namespace RalraFen
 	if(this.Disposed_)
 	  return;
       
-	base.Destroy();
+	base.Dispose();
 	FStrings = null;
 	Disposed_ = true;
         return;
