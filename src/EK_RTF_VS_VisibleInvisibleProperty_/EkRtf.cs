@@ -989,7 +989,7 @@ namespace LanteVel
           UDFArg2Var(Args[0],L0,opdType);
           if(!bl && !oo)
           {
-            MyString = System.Convert.ToString(L0.AsFloat).Trim();
+            MyString = System.Convert.ToString(L0.AsFloat, NumberFormat()).Trim();
             MyLen = AldaTec.AldaTec.Pos(DecimalSeparator,MyString);
             if(MyLen > 0)
               AldaTec.AldaTec.StrReplace(ref MyString, MyLen - 1,'.');
@@ -1033,7 +1033,7 @@ namespace LanteVel
           }
           try
           {
-            X = System.Convert.ToDouble(MyString);
+            X = System.Convert.ToDouble(MyString, NumberFormat());
           }
           catch {
             X = 0.0;

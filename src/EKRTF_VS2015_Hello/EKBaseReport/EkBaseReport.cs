@@ -507,6 +507,18 @@ namespace AldaTec
     }
 
     /// <summary>
+    /// Number format of the report: the culture's, with DecimalSeparator and ThousandSeparator
+    /// </summary>
+    internal System.Globalization.NumberFormatInfo NumberFormat()
+    {
+      System.Globalization.NumberFormatInfo fmt =
+        System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.Clone() as
+          System.Globalization.NumberFormatInfo;
+      AdjustFormatProvider(fmt, false);
+      return fmt;
+    }
+
+    /// <summary>
     /// Formats string
     /// </summary>
     internal uint FormatBuf(ref StringBuilder Buffer, string Format, uint FmtLen, params string[] Args)
@@ -1221,6 +1233,7 @@ namespace AldaTec
           CmStream.Write(FieldContent.fmt.NDtStr);
           CmStream.Write(l);
           break;
+        case 6:
         case 10: //BOOLEAN TEXTTRUE format
         case 11: //BOOLEAN TEXTFALSE format
           CmStream.Write(l);
@@ -1279,7 +1292,7 @@ namespace AldaTec
           FieldContent.fmt.NDtStr = (int)CmStream.Read();
           CmStream.Read();
           break;
-        case 10: case 11:
+        case 6: case 10: case 11:
           CmStream.Read();
           CmStream.Read();
           break;
@@ -1322,6 +1335,10 @@ namespace AldaTec
           break;
         case 9:
           CmStream.Write(FieldContent.fmt.NDtStr);
+          CmStream.Write(si);
+          break;
+        case 6: case 10: case 11:
+          CmStream.Write(si);
           CmStream.Write(si);
           break;
       }
@@ -1370,6 +1387,10 @@ namespace AldaTec
           break;
         case 9:
           FieldContent.fmt.NDtStr = (int)CmStream.Read();
+          CmStream.Read();
+          break;
+        case 6: case 10: case 11:
+          CmStream.Read();
           CmStream.Read();
           break;
       }
@@ -1672,7 +1693,7 @@ namespace AldaTec
             if (ca == 2)
             {
               NeedDec = true;
-              DecArg = cs0[1] as string;
+              DecArg = (cs0[1] as string).Trim();
             }
             else
               DecArg = "";
@@ -2958,7 +2979,7 @@ namespace AldaTec
       string Name1 = Name.Trim();
       if (FVarList.ContainsKey(Name1))
         throw new Exception("Can't add report variable " + Name + " - variable already exists");
-      string st = Convert.ToString(Value);
+      string st = Convert.ToString(Value, NumberFormat());
       if (string.Compare(DecimalSeparator, ".") != 0)
       {
         int pos = AldaTec.Pos(DecimalSeparator, st);

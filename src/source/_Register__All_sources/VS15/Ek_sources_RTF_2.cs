@@ -442,7 +442,7 @@ namespace LanteVel
 			wr(
 			  @"{\field{\*\fldinst {\lang" + sLang +
 			  @" HYPERLINK """ + txt2rtf(Addr) + @""" }}" +
-			  @"'{\fldrslt \lang" + sLang + @" " + txt2rtf(Comment) + "}}" + soutrtf);
+			  @"{\fldrslt \lang" + sLang + @" " + txt2rtf(Comment) + "}}" + soutrtf);
 		}
 
 		protected internal string GetImagePrefix(System.Drawing.Image _image, byte ImgType, ref BraviTo.EkFieldFormat fmt)
@@ -1090,7 +1090,7 @@ namespace LanteVel
 				}
 				try
 				{
-					g = Convert.ToDouble(s);
+					g = Convert.ToDouble(s, NumberFormat());
 					result = true;
 				}
 				catch

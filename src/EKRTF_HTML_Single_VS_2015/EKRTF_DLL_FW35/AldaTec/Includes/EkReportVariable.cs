@@ -299,13 +299,13 @@ namespace AldaTec
                     }
                 }
 
-                double Result = Convert.ToDouble(sa);
+                double Result = Convert.ToDouble(sa, OwnerBaseReport.NumberFormat());
                 return Result;
         }
 
         protected internal void SetAsFloat(double Value)
         {
-                string sa = Convert.ToString(new decimal((float)Value));
+                string sa = Convert.ToString(new decimal(Value), OwnerBaseReport.NumberFormat());
                 string MDecimalEr = OwnerBaseReport.DecimalSeparator; 
             
                 if (string.Compare(MDecimalEr,".") != 0)
