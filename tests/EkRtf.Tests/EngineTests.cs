@@ -83,6 +83,17 @@ namespace EkRtf.Tests
                 + "\\lang1033 " + new DateTime(2024, 2, 1).ToString() + "|\\lang1033 2.000\\par ", Rtf.Body(Rtf.Run(r)));
         }
 
+        [Fact]
+        public void EncodedCharactersInFieldsAndValues()
+        {
+            LanteVel.EkRtf r = Rtf.Report("\\\\'caf\\'e9 \\u1087?\\u1088\\'3f'\\\\|{\\uc0 \\\\'\\u1087\\u1088'\\\\}|\\\\Name\\\\|"
+                + "\\\\UPPER(\\ldblquote x\\rdblquote )\\\\");
+            r.CreateVar("Name", "Zo\u00eb\r\n\u043f\\");
+            r.UnicodeByDefault = true;
+            Assert.Equal("\\lang1033 caf\\u233? \\u1087?\\u1088?|{\\uc0 \\lang1033 \\u1087?\\u1088?}|\\lang1033 Zo\\u235?\\par \\u1087?\\\\|\\lang1033 X",
+                Rtf.Body(Rtf.Run(r)));
+        }
+
         [Theory]
         [InlineData("\\\\1 +\\\\", "Unexpected end of expression: 1 +")]
         [InlineData("\\\\(1 + 2\\\\", "Cannot process an expression: (1 + 2 \")\" expected")]

@@ -385,7 +385,8 @@ namespace AldaTec
         }
         if (c == '\\' && n == '\'')
         {
-          f.Append(chr(Convert.ToByte(AldaTec.Copy(s, i + 3, 2), 16)));
+          byte b = Convert.ToByte(AldaTec.Copy(s, i + 3, 2), 16);
+          f.Append(FWriteEncoding.IsSingleByte ? chr(b) : (char)b);
           i += 4;
         }
         else if (c == '\\' && (n == '\\' || n == '{' || n == '}'))

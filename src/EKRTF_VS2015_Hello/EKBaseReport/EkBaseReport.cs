@@ -1538,7 +1538,7 @@ namespace AldaTec
         FTmpStream.Dispose();
         FTmpStream = null;
       }
-      if (!FUseStream)
+      if (FTmpFileName.Length > 0)
         DeleteFile(FTmpFileName);
     }
 
