@@ -117,10 +117,7 @@ namespace EkRtf.Tests
         [InlineData("\\\\scan(A), page, 5\\\\", "Cannot process expression  5 in scan command scan(A), page, 5")]
         public void CommandErrorsEndTheReport(string body, string message)
         {
-            LanteVel.EkRtf r = Rtf.Report(body);
-            r.ReportData.Add(Rtf.People(), "A");
-            Assert.Equal(message, Assert.Throws<Exception>(() => Rtf.Run(r)).Message);
-            Assert.Equal(message, r.LastErrMsg);
+            Rtf.Fails(Rtf.Report(body, Rtf.People()), message);
         }
     }
 }

@@ -58,8 +58,7 @@ namespace EkRtf.Tests
         [Fact]
         public void ClearMissedFieldsRemovesUnknownNames()
         {
-            LanteVel.EkRtf r = Rtf.Report("[\\\\Missing\\\\][{\\b \\\\A.Nothing\\\\}][\\\\NOFUNC(1)\\\\]\\par ");
-            r.ReportData.Add(Rtf.People(), "A");
+            LanteVel.EkRtf r = Rtf.Report("[\\\\Missing\\\\][{\\b \\\\A.Nothing\\\\}][\\\\NOFUNC(1)\\\\]\\par ", Rtf.People());
             r.eoClearMissedFields = true;
             Assert.Equal("[][{\\b }][]\\par ", Rtf.Body(Rtf.Run(r)));
         }
@@ -106,11 +105,7 @@ namespace EkRtf.Tests
         [InlineData("\\\\SUM(A.Nothing, t)\\\\", "Illegal function use: SUM(A.Nothing, t) - dataset field Nothing not found")]
         public void WrongExpressionEndsTheReport(string body, string message)
         {
-            LanteVel.EkRtf r = Rtf.Report(body);
-            r.ReportData.Add(Rtf.People(), "A");
-            Assert.Equal(message, Assert.Throws<Exception>(() => Rtf.Run(r)).Message);
-            Assert.False(r.ExecuteSuccessful);
-            Assert.Equal(message, r.LastErrMsg);
+            Rtf.Fails(Rtf.Report(body, Rtf.People()), message);
         }
 
         [Fact]

@@ -11,8 +11,7 @@ namespace EkRtf.Tests
     {
         static LanteVel.EkRtf Numbers(string body)
         {
-            LanteVel.EkRtf r = Rtf.Report(body);
-            r.ReportData.Add(Rtf.People(), "A");
+            LanteVel.EkRtf r = Rtf.Report(body, Rtf.People());
             r.CreateVar("big", 1234567.891);
             r.CreateVar("neg", -1234.5);
             r.CreateVar("zero", 0.0);
@@ -53,8 +52,7 @@ namespace EkRtf.Tests
         public void DateAndBooleanFormats()
         {
             LanteVel.EkRtf r = Rtf.Report("\\\\FDTM(A.Born, 'dd.MM.yyyy')\\\\|\\\\FDTM(d, fmt)\\\\|\\\\FDTM(A.Born, fmt)\\\\|"
-                + "\\\\FBOOL(A.Active)\\\\|\\\\FBOOL(FALSE)\\\\|\\\\FBOOL(A.Qty = 2)\\\\");
-            r.ReportData.Add(Rtf.People(), "A");
+                + "\\\\FBOOL(A.Active)\\\\|\\\\FBOOL(FALSE)\\\\|\\\\FBOOL(A.Qty = 2)\\\\", Rtf.People());
             r.CreateVar("fmt", "yyyy/MM");
             r.CreateVar("d", new DateTime(2024, 1, 31), true);
             r.TrueValue = "Yes";
@@ -151,8 +149,7 @@ namespace EkRtf.Tests
         [Fact]
         public void UnknownFormatStaysAFunctionCall()
         {
-            LanteVel.EkRtf r = Rtf.Report("\\\\FOO(A.Name)\\\\");
-            r.ReportData.Add(Rtf.People(), "A");
+            LanteVel.EkRtf r = Rtf.Report("\\\\FOO(A.Name)\\\\", Rtf.People());
             Assert.Equal("\\\\FOO(A.Name)\\\\", Rtf.Body(Rtf.Run(r)));
         }
 
@@ -164,10 +161,7 @@ namespace EkRtf.Tests
         [InlineData("\\\\VAR(x)\\\\\\\\FFIX(x := 1)\\\\", "Format function FFIX doesn't conform to it's expression: SYS_LET(1,x )")]
         public void FormatErrors(string body, string message)
         {
-            LanteVel.EkRtf r = Rtf.Report(body);
-            r.ReportData.Add(Rtf.People(), "A");
-            Assert.Equal(message, Assert.Throws<Exception>(() => Rtf.Run(r)).Message);
-            Assert.Equal(message, r.LastErrMsg);
+            Rtf.Fails(Rtf.Report(body, Rtf.People()), message);
         }
     }
 }

@@ -1,8 +1,10 @@
+using System;
 using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Text;
 using LanteVel;
+using Xunit;
 
 namespace EkRtf.Tests
 {
@@ -22,6 +24,21 @@ namespace EkRtf.Tests
             return r;
         }
 
+        public static LanteVel.EkRtf Report(string body, DataTable data)
+        {
+            LanteVel.EkRtf r = Report(body);
+            r.ReportData.Add(data, "A");
+            return r;
+        }
+
+        // the report ends with an exception, and keeps its message
+        public static void Fails(LanteVel.EkRtf r, string message)
+        {
+            Assert.Equal(message, Assert.Throws<Exception>(() => Run(r)).Message);
+            Assert.False(r.ExecuteSuccessful);
+            Assert.Equal(message, r.LastErrMsg);
+        }
+
         public static string Run(LanteVel.EkRtf r)
         {
             MemoryStream ms = new MemoryStream();
@@ -31,10 +48,7 @@ namespace EkRtf.Tests
 
         public static string Run(string body, DataTable data = null)
         {
-            LanteVel.EkRtf r = Report(body);
-            if (data != null)
-                r.ReportData.Add(data, "A");
-            return Run(r);
+            return Run(data != null ? Report(body, data) : Report(body));
         }
 
         // the report's text after the header tables

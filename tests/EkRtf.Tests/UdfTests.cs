@@ -12,8 +12,7 @@ namespace EkRtf.Tests
     {
         static LanteVel.EkRtf Report(string body)
         {
-            LanteVel.EkRtf r = Rtf.Report(body);
-            r.ReportData.Add(Rtf.People(), "A");
+            LanteVel.EkRtf r = Rtf.Report(body, Rtf.People());
             r.CreateVar("k", 2.5);
             EkUDFList list = new EkUDFList();
             EkUDF sum = new EkUDF { FunctionName = "Tens", ArgMinCount = 1, ArgMaxCount = 2 };
@@ -52,9 +51,7 @@ namespace EkRtf.Tests
         [InlineData("\\\\TENS(nothere)\\\\", "Illegal function use: TENS(nothere) - report variable nothere not found")]
         public void UserFunctionErrors(string body, string message)
         {
-            LanteVel.EkRtf r = Report(body);
-            Assert.Equal(message, Assert.Throws<Exception>(() => Rtf.Run(r)).Message);
-            Assert.Equal(message, r.LastErrMsg);
+            Rtf.Fails(Report(body), message);
         }
 
         [Fact]
