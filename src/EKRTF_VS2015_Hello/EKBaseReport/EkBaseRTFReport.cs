@@ -190,6 +190,17 @@ namespace AldaTec
     }
 
     /// <summary>
+    /// Keeps \ucN per group: "{" saves the current count, "}" takes back the enclosing group's
+    /// </summary>
+    protected internal void TrackGroup(char c)
+    {
+      if (c == '{')
+        UcStack.Push(UnicodeSkipCount);
+      else if (c == '}' && UcStack.Count > 0)
+        UnicodeSkipCount = UcStack.Pop();
+    }
+
+    /// <summary>
     /// Position after the group that starts with "{" at p
     /// </summary>
     protected internal int GroupEnd(int p)
@@ -252,13 +263,12 @@ namespace AldaTec
             i = e;
             continue;
           }
-          UcStack.Push(UnicodeSkipCount);
+          TrackGroup(c);
           i++;
         }
         else if (c == '}')
         {
-          if (UcStack.Count > 0)
-            UnicodeSkipCount = UcStack.Pop();
+          TrackGroup(c);
           i++;
         }
         else if (c == '\\' && TemplateChar(i + 1) == '\\')
@@ -365,10 +375,7 @@ namespace AldaTec
         if (c == '{' || c == '}')
         {
           m.Append(c);
-          if (c == '{')
-            UcStack.Push(UnicodeSkipCount);
-          else if (UcStack.Count > 0)
-            UnicodeSkipCount = UcStack.Pop();
+          TrackGroup(c);
           i++;
           continue;
         }
@@ -447,12 +454,7 @@ namespace AldaTec
         {
           string s = TemplateText(Pnt, i - Pnt);
           foreach (char b in s)
-          {
-            if (b == '{')
-              UcStack.Push(UnicodeSkipCount);
-            else if (b == '}' && UcStack.Count > 0)
-              UnicodeSkipCount = UcStack.Pop();
-          }
+            TrackGroup(b);
           Pnt = k;
           return s;
         }
