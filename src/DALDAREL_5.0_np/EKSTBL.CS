@@ -257,7 +257,7 @@ namespace RalraFen
 
 	    int ks = (int)emp.n;
 	    if(NewNeeded)
-	      k = FindNumber(emp.text);
+	      k = FindNumber(CorrectFontsAndColors(emp.text));
 
 	    if(k == -1)
 	      {
@@ -280,16 +280,9 @@ namespace RalraFen
     }
 
 
-    public void CorrectNewStyles()
+    // the style text s with its font and colour numbers in the report's numbering
+    protected internal string CorrectFontsAndColors(string s)
     {
-      int FStyleHighNumber = FStrings.Length;
-
-      for(int ii = 0; ii < FStyleHighNumber; ++ii)
-	{
-
-	  if(FStrings[ii].isnew)
-	    {
-	      string s = FStrings[ii].text;
 	      for(int jj = 1; jj <= s.Length-2; ++jj)
 		{
 		  if(s[jj - 1]=='\\' && s[jj]=='f' && AldaTec.AldaTec.Digit(s[jj+1]))
@@ -319,7 +312,19 @@ namespace RalraFen
 			+ "\\cf" + Convert.ToString(w).Trim() + AldaTec.AldaTec.Copy(s,(int)k1,(int)len);
 		    }
 		}
+      return s;
+    }
 
+    public void CorrectNewStyles()
+    {
+      int FStyleHighNumber = FStrings.Length;
+
+      for(int ii = 0; ii < FStyleHighNumber; ++ii)
+	{
+
+	  if(FStrings[ii].isnew)
+	    {
+	      string s = CorrectFontsAndColors(FStrings[ii].text);
 	      int kk = AldaTec.AldaTec.Pos("\\snext", s);
 	      if(kk > 0)
 		{

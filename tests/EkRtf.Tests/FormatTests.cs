@@ -93,8 +93,9 @@ namespace EkRtf.Tests
                 + "{\\colortbl;\\red0\\green0\\blue0;\\red255\\green0\\blue0;\\red0\\green128\\blue0;}"
                 + "{\\stylesheet{\\ql \\li0\\ri0\\f0\\fs24 Normal;}{\\s1\\ql \\b\\f1\\fs32 \\sbasedon0 \\snext0 heading 1;}{\\s2\\ql Normal;}{\\s3\\b\\f2 Memo Head;}", o);
             Assert.Equal("<{\\pard\\s3\\f2\\cf3 Hello\\tab\\par \\pard\\plain\\f1\\cf2\\b\rWorld}>"
-                + "\\trowd \\cellx2000\\pard\\intbl {\\pard\\intbl\\s4\\f2\\cf3 Hello\\tab\\par \\pard\\intbl\\plain\\f1\\cf2\\b\rWorld}\\cell \\row \\pard ",
+                + "\\trowd \\cellx2000\\pard\\intbl {\\pard\\intbl\\s3\\f2\\cf3 Hello\\tab\\par \\pard\\intbl\\plain\\f1\\cf2\\b\rWorld}\\cell \\row \\pard ",
                 Rtf.Body(o));
+            Assert.Equal(o.IndexOf("Memo Head;}"), o.LastIndexOf("Memo Head;}"));
             Assert.True(Rtf.Balanced(o));
 
             r.eoKeepFrtfPar = true;
