@@ -1120,7 +1120,7 @@ namespace LanteVel
           L0.Local = true;
           UDFArg2Var(Args[0],L0,opdType);
           X = L0.AsFloat;
-          (UDFResult as AldaTec.EkReportVariable).AsFloat = (int)
+          (UDFResult as AldaTec.EkReportVariable).AsFloat =
             System.Math.Truncate(X);
           break;
         //Function FRAC, remainder of argument values
@@ -1143,7 +1143,7 @@ namespace LanteVel
           L0.Local = true;
           UDFArg2Var(Args[0],L0,opdType);
           X = L0.AsFloat;
-          (UDFResult as AldaTec.EkReportVariable).AsFloat = X - (int)
+          (UDFResult as AldaTec.EkReportVariable).AsFloat = X -
             System.Math.Truncate(X);
           break;
         //Function ROUND - round to the integer
@@ -1194,23 +1194,23 @@ namespace LanteVel
           }
           if(MyInt== 0)
           {
-            IntLength = (int) System.Math.Truncate(X);
-            double aa = X - IntLength;
+            double ia = System.Math.Truncate(X);
+            double aa = X - ia;
             if(aa >= 0.5) (UDFResult as
-              AldaTec.EkReportVariable).AsFloat = IntSign* (IntLength + 1);
+              AldaTec.EkReportVariable).AsFloat = IntSign* (ia + 1);
             else (UDFResult as
-            AldaTec.EkReportVariable).AsFloat = IntSign* IntLength;
+            AldaTec.EkReportVariable).AsFloat = IntSign* ia;
             break;
           }
           Y = AldaTec.AldaTec.ipwr(10,MyInt);
-          IntLength = (int) System.Math.Truncate(X * Y);
-          double bb = X * Y - IntLength;
+          double ib = System.Math.Truncate(X * Y);
+          double bb = X * Y - ib;
           if(bb >= 0.5) (UDFResult as
             AldaTec.EkReportVariable).AsFloat = IntSign* AldaTec.AldaTec.ipwr(
-            10,- MyInt) * (IntLength + 1); else
+            10,- MyInt) * (ib + 1); else
             (UDFResult as AldaTec.EkReportVariable).AsFloat
             = IntSign* AldaTec.AldaTec.ipwr(10,-
-            MyInt) *IntLength;
+            MyInt) *ib;
           break;
         //Function NOW - current date and time
         case (int)ER.UFUNCT.udfNOW:

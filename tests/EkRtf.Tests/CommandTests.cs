@@ -115,6 +115,7 @@ namespace EkRtf.Tests
         [InlineData("\\\\scan(Z)\\\\", "Scan Alias not found: Z")]
         [InlineData("\\\\scan(A), while(A.Name)\\\\\\\\endscan\\\\", "Operator/operand type mismatch. Expression while(A.Name)")]
         [InlineData("\\\\scan(A), page, 5\\\\", "Cannot process expression  5 in scan command scan(A), page, 5")]
+        [InlineData("\\\\scan(A), SUM(A.Qty, 5)\\\\\\\\endscan\\\\", "Illegal function use: SUM(A.Qty, 5) - SUM CTN CTS functions may be used only with second argument as a variable")]
         public void CommandErrorsEndTheReport(string body, string message)
         {
             Rtf.Fails(Rtf.Report(body, Rtf.People()), message);

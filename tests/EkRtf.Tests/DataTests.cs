@@ -56,6 +56,12 @@ namespace EkRtf.Tests
             d.Last();
             Assert.Equal("Bob", d.GetItemByName("Name"));
 
+            d.Source = new DataRow[0];
+            Assert.True(d.Eof());
+            Assert.Equal(0, d.ColumnsCount());
+            Assert.Equal(-1, d.IndexOf("Name"));
+            Assert.Null(d.GetItemByName("Name"));
+
             d.Source = Rtf.People().Rows[1];
             Assert.False(d.Eof());
             d.Next();

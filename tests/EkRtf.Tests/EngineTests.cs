@@ -53,6 +53,12 @@ namespace EkRtf.Tests
             Assert.Equal("\\lang1033 Sales \\{2024\\}|\\lang1033 12.5|\\lang1033 " + new DateTime(2024, 1, 31).ToShortDateString()
                 + "|\\lang1033 " + new DateTime(2024, 1, 31, 13, 5, 9) + "|\\lang1033 No|\\\\Missing\\\\\\par ", Rtf.Body(o));
             Assert.Equal(new DateTime(2024, 1, 31, 13, 5, 9), r.VarByName("stamp").AsDateTime);
+
+            // a variable without a report is local, and reads and writes its value as one
+            AldaTec.EkReportVariable v = new AldaTec.EkReportVariable(null, "x", "2.5", BraviTo.EkDataType.ekdtNumber);
+            Assert.Equal(2.5, v.AsFloat);
+            v.AsBoolean = true;
+            Assert.Equal("True", v.AsString);
         }
 
         [Fact]
@@ -73,13 +79,17 @@ namespace EkRtf.Tests
                 + "\\\\STR(3.14159, 8, 2)\\\\|\\\\VAL('2.5') * 2\\\\|\\\\POS('cd', 'abcdef')\\\\|\\\\INT(7.9)\\\\|\\\\FRAC(7.25)\\\\|"
                 + "\\\\ROUND(2.567, 2)\\\\|\\\\ROUND(-2.5)\\\\|\\\\POWER(2, 10)\\\\|\\\\INTPOWER(2, -1)\\\\|"
                 + "\\\\YEAR(\\{2024-01-31\\})\\\\\\\\SMONTH(\\{2024-01-31\\})\\\\\\\\DAY(\\{2024-01-31\\})\\\\|\\\\DTOS(STOD('20240229'))\\\\|"
-                + "\\\\\\{2024-01-31\\} + 1\\\\|\\\\FORMATFLOAT('0.000', 2)\\\\\\par ");
+                + "\\\\\\{2024-01-31\\} + 1\\\\|\\\\FORMATFLOAT('0.000', 2)\\\\|"
+                + "\\\\FORMATFLOAT('0,', 1234)\\\\|\\\\FORMATFLOAT('0.0%', 12.5)\\\\|\\\\ROUND(123456789.126, 2)\\\\|\\\\ROUND(3000000000.6)\\\\|"
+                + "\\\\INT(3000000000.5)\\\\|\\\\FRAC(3000000000.25)\\\\\\par ");
             Assert.Equal("\\lang1033 t\\{x\\}|\\lang1033 12.5|\\lang1033 True|\\lang1033 " + new DateTime(2024, 3, 5).ToShortDateString()
                 + "|\\lang1033 7|\\lang1033 9|\\lang1033 1|\\lang1033 abc|\\lang1033 True|\\lang1033 True|\\lang1033 -2|"
                 + "\\lang1033 2/\\lang1033 20|\\lang1033 big|\\lang1033 a|\\lang1033 bcd|\\lang1033 def|\\lang1033 A\\lang1033 b|"
                 + "\\lang1033     3.14|\\lang1033 5|\\lang1033 3|\\lang1033 7|\\lang1033 0.25|\\lang1033 2.57|\\lang1033 -3|"
                 + "\\lang1033 1024|\\lang1033 0.5|\\lang1033 2024\\lang1033 01\\lang1033 31|\\lang1033 20240229|"
-                + "\\lang1033 " + new DateTime(2024, 2, 1).ToString() + "|\\lang1033 2.000\\par ", Rtf.Body(Rtf.Run(r)));
+                + "\\lang1033 " + new DateTime(2024, 2, 1).ToString() + "|\\lang1033 2.000|"
+                + "\\lang1033 1,234|\\lang1033 12.5%|\\lang1033 123456789.13|\\lang1033 3000000001|\\lang1033 3000000000|\\lang1033 0.25\\par ",
+                Rtf.Body(Rtf.Run(r)));
         }
 
         [Fact]

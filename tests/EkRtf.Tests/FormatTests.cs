@@ -40,11 +40,12 @@ namespace EkRtf.Tests
             r.ThousandSeparator = " ";
             r.CurrencyString = "EUR";
             r.CurrencyFormat = 3;
+            r.NegCurrFormat = 12;
             r.DecimalRSeparator = '_';
             r.DecimalRTerminator = '#';
             r.eoNumericFormatClearZero = true;
             Assert.Equal("\\lang1033 1,235E+06|\\lang1033 1234567,89|\\lang1033 1234567,89|\\lang1033 1 234 567,9|\\lang1033 1 234 567,89 EUR|"
-                + "\\lang1033 (EUR1 234,5)|\\lang1033 1234567_89|\\lang1033 2#|\\lang1033 1_50|\\lang1033 |"
+                + "\\lang1033 EUR -1 234,5|\\lang1033 1234567_89|\\lang1033 2#|\\lang1033 1_50|\\lang1033 |"
                 + "\\lang1033 3,000|\\lang1033 123456,78|\\lang1033 3,5|\\lang1033 2,5", Rtf.Body(Rtf.Run(r)));
         }
 
@@ -100,6 +101,11 @@ namespace EkRtf.Tests
 
             r.eoKeepFrtfPar = true;
             Assert.Contains("\\plain\\f1\\cf2\\b\rWorld\\par }>", Rtf.Run(r));
+
+            // a tab stop keeps its place, and a control symbol such as \<line break> is written on
+            LanteVel.EkRtf m = Rtf.Report("<\\\\FRTF(m)\\\\>");
+            m.CreateVar("m", "{\\rtf1\\ansi{\\colortbl;\\red0\\green128\\blue0;}\\pard\\tx1\\cf1 Hello\\\nWorld\\par }");
+            Assert.Equal("<{\\pard\\tx1\\cf3 Hello\\\nWorld}>", Rtf.Body(Rtf.Run(m)));
         }
 
         class PictureReport : LanteVel.EkRtf
@@ -137,6 +143,14 @@ namespace EkRtf.Tests
             }
             Assert.Equal(3, index);
             Assert.Equal("{\\pict\\emfblip\\picw2540\\pich1270\\picwgoal2880\\pichgoal1440\\brdrdb\\brdrw20\\brdrcf2 ", prefix);
+
+            // sizes in mm keep their fractions, and one follows the other
+            AldaTec.EkImageFormat f = new AldaTec.EkImageFormat(100, 50, 26.5, 13.25);
+            Assert.Equal(26.5, f.SizeXmm);
+            f.SizeXmm = 53;
+            Assert.Equal(26.5, f.SizeYmm);
+            f.SizeYmm = 13.25;
+            Assert.Equal(26.5, f.SizeXmm);
         }
 
         [Fact]

@@ -155,7 +155,7 @@ namespace RalraFen
                               FLastRead = "\\*"; 
                               break; 
                            default: 
-                              Result = EKkwType.kwNone; 
+                              Result = EKkwType.kwKeyChar; 
                               FLastRead = "" + (char)Buffer[0] + c; 
                               break; 
                         } 
@@ -757,7 +757,7 @@ namespace RalraFen
                // Считается, что задача в настоящее время зачисляется больше в область совместимости Word-а,
                // нежели проблем из-за неграмотно построеннл рабочего шаблона.
                if(!FOwner.InTable)
-                  Write(FLastKey + ColorTable.Old2New(Convert.ToInt32(FLastParam)).ToString().Trim() + FLastDelimeter); 
+                  Write(FLastRead); 
                break; 
             case 19: /* TS */ 
                Write("\\ts" + StyleTable.Old2New(Convert.ToInt32(FLastParam)).ToString().Trim() + FLastDelimeter); 

@@ -750,7 +750,7 @@ namespace AldaTec
           Result = Format("%s %s-", CurrSymbol, Value);
           break;
         case 12:
-          Result = Format("%s %s", CurrSymbol, Value);
+          Result = Format("%s -%s", CurrSymbol, Value);
           break;
         case 13:
           Result = Format("%s -%s", Value, CurrSymbol);
@@ -784,7 +784,7 @@ namespace AldaTec
       bool FComma = false;
       bool FDecimalsPassed = false;
       bool FPrecision = true;
-      int FRemoved = 0;
+      int FRemoved = 0; // characters removed from Result, less those inserted
       int FCommaPos = 0;
       int i = 1;
       while (i <= ((Format != null) ? Format.Length : 0))
@@ -804,8 +804,8 @@ namespace AldaTec
             }
           case '%':
             {
-              Result.Insert(i - 1, "\\");
-              i++;
+              Result = Result.Insert(i - FRemoved - 1, "\\");
+              FRemoved--;
               break;
             }
           case ',':
@@ -821,7 +821,7 @@ namespace AldaTec
                 FDecimalsPassed = true;
               }
               else {
-                Result.Remove(i - FRemoved - 1, 1);
+                Result = Result.Remove(i - FRemoved - 1, 1);
                 FRemoved++;
               }
               break;
@@ -845,7 +845,7 @@ namespace AldaTec
         if (Result[0] == '0' || Result[0] == '#')
           Result = "#," + Result;
         else
-          Result.Insert(FCommaPos - 1, "#,#");
+          Result = Result.Insert(FCommaPos - 1, "#,#");
       }
       return Result;
     }
@@ -2885,8 +2885,7 @@ namespace AldaTec
       int Result;
       try
       {
-        Handle.Start();
-        Result = Handle.Id;
+        Result = Handle.Start() ? Handle.Id : 0;
       }
       catch (Win32Exception E)
       {

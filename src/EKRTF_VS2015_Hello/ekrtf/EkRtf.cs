@@ -30,6 +30,9 @@ namespace LanteVel
         internal static extern IntPtr CloseEnhMetaFile(IntPtr hdc);
 
         [DllImport("gdi32.dll")]
+        internal static extern bool DeleteEnhMetaFile(IntPtr hemf);
+
+        [DllImport("gdi32.dll")]
         internal unsafe static extern IntPtr CreateEnhMetaFile(IntPtr hdcRef, string lpFileName, void* p, string lpDescription);
 
         // Converts EMF element into WMF elements.
@@ -219,7 +222,7 @@ namespace LanteVel
 
             int FLn = R.Field != null ? R.Field.Length : 0; // today arrives here, the field to be resolved
 
-            if ((R.Field[0] == '(') && (R.Field[FLn - 1] == ')') && (FLn > 2)) // The field is the number of the field without name
+            if ((FLn > 2) && (R.Field[0] == '(') && (R.Field[FLn - 1] == ')')) // The field is the number of the field without name
             {
                 NN = AldaTec.AldaTec.Copy(R.Field, 2, FLn - 2);
 
@@ -280,7 +283,7 @@ namespace LanteVel
 
                     for (i = 0; i <= ArgCount - 1; i++) // Inicialization of variables indicated by var() function
                     {
-                        varName = Args[i] as string;
+                        varName = Args[i] is AldaTec.EkReportVariable ? (Args[i] as AldaTec.EkReportVariable).Name : Args[i] as string;
                         if (!VarList.ContainsKey(varName))
                             CreateVar(varName, "");
                         Args[i] = VarList[varName];
@@ -291,11 +294,12 @@ namespace LanteVel
                 case -3: // CTS()
                 case -2: // CTN()
                 case -1: // SUM()
-                    if ((Args[1] is string) && ((Args[1] as string).Trim().Length == 0))
+                    if (((Args[1] is string) && ((Args[1] as string).Trim().Length == 0)) ||
+                        ((Args[1] is AldaTec.EkReportVariable) && (Args[1] as AldaTec.EkReportVariable).Local))
                         throw new Exception("Illegal function use: " + ishexpr + " - SUM CTN CTS functions may be used only with second argument as a variable");
 
                     // Inicialization of variables indicated by xxx() functions
-                    varName = Args[1] as string;
+                    varName = Args[1] is AldaTec.EkReportVariable ? (Args[1] as AldaTec.EkReportVariable).Name : Args[1] as string;
                     if (!(VarList.ContainsKey(varName)))
                         CreateVar(varName, 0d);
                     Args[1] = VarList[varName];

@@ -179,7 +179,7 @@ namespace AldaTec
 			FScaleY = 100;
 			FProportional = true;
 			FSizeXmm = Xmm;
-			SizeYmm = Ymm;
+			FSizeYmm = Ymm;
 			FBorder.BrType = EkImageBorderType.brNone;
 			FBorder.Width = 0;
 			FBorder.ColorIndex = 0;
@@ -243,7 +243,7 @@ namespace AldaTec
 
 			if (FProportional)
 			{
-				FSizeYmm = (ushort)Math.Round(FSizeYmm * Incr);
+				FSizeYmm = FSizeYmm * Incr;
 				FSizeY = (ushort)Math.Round(FSizeY * Incr);
 				FScaleY = (ushort)Math.Round(FScaleY * Incr);
 			}
@@ -265,7 +265,7 @@ namespace AldaTec
 
 			if (FProportional)
 			{
-				FSizeXmm = (ushort)Math.Round(FSizeXmm * Incr);
+				FSizeXmm = FSizeXmm * Incr;
 				FSizeX = (ushort)Math.Round(FSizeX * Incr);
 				FScaleX = (ushort)Math.Round(FScaleX * Incr);
 			}

@@ -187,10 +187,10 @@ namespace AldaTec
                     ret = (Source as DataView).Table.Columns[ColumnName].DataType;
                     break;
                 case 2:
-                    ret = (Source as DataRow[])[0].Table.Columns[ColumnName].DataType;
+                    ret = (Source as DataRow[]).Length == 0 ? null : (Source as DataRow[])[0].Table.Columns[ColumnName].DataType;
                     break;
                 case 3:
-                    ret = (Source as DataRowView[])[0].DataView.Table.Columns[ColumnName].DataType;
+                    ret = (Source as DataRowView[]).Length == 0 ? null : (Source as DataRowView[])[0].DataView.Table.Columns[ColumnName].DataType;
                     break;
                 case 4:
                     ret = (Source as DataRow).Table.Columns[ColumnName].DataType;
@@ -233,10 +233,10 @@ namespace AldaTec
                     ret = (Source as DataView).Table.Columns[Index].DataType;
                     break;
                 case 2:
-                    ret = (Source as DataRow[])[0].Table.Columns[Index].DataType;
+                    ret = (Source as DataRow[]).Length == 0 ? null : (Source as DataRow[])[0].Table.Columns[Index].DataType;
                     break;
                 case 3:
-                    ret = (Source as DataRowView[])[0].DataView.Table.Columns[Index].DataType;
+                    ret = (Source as DataRowView[]).Length == 0 ? null : (Source as DataRowView[])[0].DataView.Table.Columns[Index].DataType;
                     break;
                 case 4:
                     ret = (Source as DataRow).Table.Columns[Index].DataType;
@@ -301,10 +301,10 @@ namespace AldaTec
                     ret = (Source as DataView).Table.Columns.IndexOf(ColumnName);
                     break;
                 case 2:
-                    ret = (Source as DataRow[])[0].Table.Columns.IndexOf(ColumnName);
+                    ret = (Source as DataRow[]).Length == 0 ? -1 : (Source as DataRow[])[0].Table.Columns.IndexOf(ColumnName);
                     break;
                 case 3:
-                    ret = (Source as DataRowView[])[0].DataView.Table.Columns.IndexOf(ColumnName);
+                    ret = (Source as DataRowView[]).Length == 0 ? -1 : (Source as DataRowView[])[0].DataView.Table.Columns.IndexOf(ColumnName);
                     break;
                 case 4:
                     ret = (Source as DataRow).Table.Columns.IndexOf(ColumnName);
@@ -348,10 +348,10 @@ namespace AldaTec
                     ret = (Source as DataView).Table.Columns.Count;
                     break;
                 case 2:
-                    ret = (Source as DataRow[])[0].Table.Columns.Count;
+                    ret = (Source as DataRow[]).Length == 0 ? 0 : (Source as DataRow[])[0].Table.Columns.Count;
                     break;
                 case 3:
-                    ret = (Source as DataRowView[])[0].DataView.Table.Columns.Count;
+                    ret = (Source as DataRowView[]).Length == 0 ? 0 : (Source as DataRowView[])[0].DataView.Table.Columns.Count;
                     break;
                 case 4:
                     ret = (Source as DataRow).Table.Columns.Count;

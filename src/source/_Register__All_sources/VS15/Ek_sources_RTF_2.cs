@@ -454,7 +454,7 @@ namespace LanteVel
 			// calculation based on the real PageSize
 
 			System.Drawing.Graphics graph;
-			System.Drawing.Bitmap bitmap;
+			System.Drawing.Bitmap bitmap = null;
 
 			// need to be calculated according active device
 			// check the G.FromImage could be better processed
@@ -474,6 +474,9 @@ namespace LanteVel
 			// get dpi from the source
 			double dpiX = graph.DpiX;
 			double dpiY = graph.DpiY;
+			graph.Dispose();
+			if (bitmap != null)
+				bitmap.Dispose();
 			double PicWidthMm = (_image.Width * 2540) / dpiX;
 			double PicHeightMm = (_image.Height * 2540) / dpiY;
 
@@ -608,6 +611,7 @@ namespace LanteVel
 			System.Drawing.Bitmap bi;
 
 			grSrc = null;
+			bi = null;
 
 			try
 			{
@@ -647,6 +651,7 @@ namespace LanteVel
 				  , EmfToWmfBitsFlags.EmfToWmfBitsFlagsDefault);
 				Array.Resize(ref Buffer, (int)Size);
 				GdipEmfToWmfBits(hEmf, Size, Buffer, 8, EmfToWmfBitsFlags.EmfToWmfBitsFlagsDefault);
+				DeleteEnhMetaFile(hEmf);
 
 				// convert binary data to string
 				return ByteArr2HexArr(Buffer);
@@ -657,6 +662,10 @@ namespace LanteVel
 				if (grSrc != null)
 				{
 					grSrc.Dispose();
+				}
+				if (bi != null)
+				{
+					bi.Dispose();
 				}
 			}
 		}
@@ -670,6 +679,7 @@ namespace LanteVel
 			System.Drawing.Bitmap bi;
 
 			grSrc = null;
+			bi = null;
 
 			try
 			{
@@ -708,6 +718,7 @@ namespace LanteVel
 				UInt32 Size = GetEnhMetaFileBits(hEmf, 0, null);
 				Array.Resize(ref Buffer, (int)Size);
 				GetEnhMetaFileBits(hEmf, Size, Buffer);
+				DeleteEnhMetaFile(hEmf);
 
 				// convert binary data to string
 				return ByteArr2HexArr(Buffer);
@@ -719,6 +730,10 @@ namespace LanteVel
 				if (grSrc != null)
 				{
 					grSrc.Dispose();
+				}
+				if (bi != null)
+				{
+					bi.Dispose();
 				}
 			}
 		}
@@ -843,7 +858,7 @@ namespace LanteVel
 					}
 					break;
 				case (int)BraviTo.EkFormatType.fnRtfMemo:
-					string s = ReportData[DataIndex].GetItemByIndex(FieldIndex).ToString();
+					string s = Convert.ToString(ReportData[DataIndex].GetItemByIndex(FieldIndex));
 
 					try
 					{

@@ -3,6 +3,7 @@ namespace AldaTec
     using BraviTo;
     using System;
     using System.ComponentModel;
+    using System.Globalization;
 
     public class EkReportVariable
     {
@@ -238,7 +239,7 @@ namespace AldaTec
         protected internal string GetAsString()
         {
                 string Result = this.FValue;
-                string MDecimalEr = OwnerBaseReport.DecimalSeparator;
+                string MDecimalEr = OwnerBaseReport != null ? OwnerBaseReport.DecimalSeparator : ".";
 
                 switch (DataType)
                 {
@@ -279,7 +280,7 @@ namespace AldaTec
         protected internal double GetAsFloat()
         {
                 string sa = this.FValue;
-                string MDecimalEr = OwnerBaseReport.DecimalSeparator; 
+                string MDecimalEr = OwnerBaseReport != null ? OwnerBaseReport.DecimalSeparator : "."; 
 
                 string trm = sa.Trim();
 
@@ -299,14 +300,14 @@ namespace AldaTec
                     }
                 }
 
-                double Result = Convert.ToDouble(sa, OwnerBaseReport.NumberFormat());
+                double Result = Convert.ToDouble(sa, OwnerBaseReport != null ? OwnerBaseReport.NumberFormat() : CultureInfo.InvariantCulture.NumberFormat);
                 return Result;
         }
 
         protected internal void SetAsFloat(double Value)
         {
-                string sa = Convert.ToString(new decimal(Value), OwnerBaseReport.NumberFormat());
-                string MDecimalEr = OwnerBaseReport.DecimalSeparator; 
+                string sa = Convert.ToString(new decimal(Value), OwnerBaseReport != null ? OwnerBaseReport.NumberFormat() : CultureInfo.InvariantCulture.NumberFormat);
+                string MDecimalEr = OwnerBaseReport != null ? OwnerBaseReport.DecimalSeparator : "."; 
             
                 if (string.Compare(MDecimalEr,".") != 0)
                 {
@@ -382,7 +383,7 @@ namespace AldaTec
         {
                 string sa = this.FValue;
                 bool Result = false;
-                if (string.Compare(sa, OwnerBaseReport.FTrueValue) == 0 || string.Compare(sa.ToUpper(), "TRUE") == 0)
+                if ((OwnerBaseReport != null && string.Compare(sa, OwnerBaseReport.FTrueValue) == 0) || string.Compare(sa.ToUpper(), "TRUE") == 0)
                 {
                     Result = true;
                 }
@@ -392,9 +393,9 @@ namespace AldaTec
         protected internal void SetAsBoolean(bool Value)
         {
                 EkBaseReport baO = OwnerBaseReport;
-                string sa = (Value == true ? baO.FTrueValue : baO.FFalseValue);
+                string sa = baO == null ? "" : (Value == true ? baO.FTrueValue : baO.FFalseValue);
 
-                if (string.Compare(baO.FTrueValue, baO.FFalseValue) == 0)
+                if (baO == null || string.Compare(baO.FTrueValue, baO.FFalseValue) == 0)
                 {
                     sa = (Value == true ? "True" : "False");
                 }
