@@ -2800,7 +2800,7 @@ namespace AldaTec
         }
         else {
           bDec = false;
-          vi = (int)((long)Precision - Math.Truncate(ApproxExp) - 1);
+          vi = (int)(Precision - Math.Truncate(ApproxExp) - 1);
           if (Format == EkFloatFormat.ffGeneral)
           {
             FmtStr = AldaTec.StringOfChar('#', vi);

@@ -439,7 +439,7 @@ namespace AldaTec
     public class EkReportDataCollection : System.Collections.CollectionBase
     {
         [Browsable(false)]
-        public EkReportDataItem this[int Index] { get { return (EkReportDataItem)GetItem(Index); } set { SetItem(Index, value); } }
+        public EkReportDataItem this[int Index] { get { return GetItem(Index); } set { SetItem(Index, value); } }
 
         public EkReportDataCollection()
             : base()

@@ -338,7 +338,7 @@ namespace AldaTec
 
         protected internal void SetAsInteger(long Value)
         {
-            this.FValue = Convert.ToString((long)Value);
+            this.FValue = Convert.ToString(Value);
             this.FDataType = EkDataType.ekdtNumber;
         }
 

@@ -117,8 +117,8 @@ namespace BeldeDex
 		{
 			FOnCalculate = null;
 			FOwnerCollection = null;
-			FArgMinCount = (ushort)0;
-			FArgMaxCount = (ushort)0;
+			FArgMinCount = 0;
+			FArgMaxCount = 0;
 			FResultType = BraviTo.EkUDFResultType.udfrEkReportVariable;
 		}
 		#endregion public EkUDF()
@@ -128,8 +128,8 @@ namespace BeldeDex
 		{
 			FOnCalculate = null;
 			FOwnerCollection = OwnerCollection_;
-			FArgMinCount = (ushort)0;
-			FArgMaxCount = (ushort)0;
+			FArgMinCount = 0;
+			FArgMaxCount = 0;
 			FResultType = BraviTo.EkUDFResultType.udfrEkReportVariable;
 		}
 		#endregion public EkUDF(EkUDFCollection OwnerCollection_)

@@ -73,7 +73,7 @@ namespace BeldeDex
 			if (List.Contains(Value) == false)
 			{
 				Result = List.Add(Value);
-				((EkUDF)(Value)).FOwnerCollection = this;
+				Value.FOwnerCollection = this;
 			}
 			return Result;
 		}
@@ -98,7 +98,7 @@ namespace BeldeDex
 		public void Remove(EkUDF Value)
 		{
 			List.Remove(Value);
-			((EkUDF)(Value)).FOwnerCollection = null;
+			Value.FOwnerCollection = null;
 		}
 		#endregion public void Remove(EkUDF Value)
 

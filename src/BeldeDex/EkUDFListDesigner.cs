@@ -59,7 +59,7 @@ namespace BeldeDex
 		{
 			if (e.NewDesigner == null)
 				return;
-			object O = (object)e.NewDesigner;
+			object O = e.NewDesigner;
 		}
 		#endregion internal void eventService_ActiveDesignerChanged(object sender, ActiveDesignerEventArgs e)
 	

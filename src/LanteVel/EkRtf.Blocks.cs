@@ -185,7 +185,7 @@ namespace LanteVel
                     case -15: // Execute UDF
                         int ArgCnt, CRCBefore, CRCAfter;
                         CmReadExecuteUDFItem(out udfn, out ArgCnt, out iifc, out CRCBefore, out CRCAfter);
-                        Array.Resize<object>(ref ArgStackNested, (int)(ArgCnt));
+                        Array.Resize<object>(ref ArgStackNested, ArgCnt);
                         // Copy arguments of function to var stack
                         for (int i = ArgCnt - 1; i >= 0; i--)
                         {
@@ -242,7 +242,7 @@ namespace LanteVel
                         ArgStack[ArgStackPos] = new EkReportVariable(this); // Push a special variable which holds value defined in control tag
                         ((EkReportVariable)ArgStack[ArgStackPos]).Local = true;
                         MyCount += 1;
-                        Array.Resize<object>(ref MyCreated, (int)MyCount);                        
+                        Array.Resize<object>(ref MyCreated, MyCount);                        
                         MyCreated[MyCount - 1] = ArgStack[ArgStackPos];
                         break;
                     default:
@@ -309,7 +309,7 @@ namespace LanteVel
                                 ((EkDataField)ArgStack[ArgStackPos]).ColumnIndex = RCont.NField;
 
                                 MyCount += 1;
-                                Array.Resize<object>(ref MyCreated, (int)MyCount);
+                                Array.Resize<object>(ref MyCreated, MyCount);
                                 MyCreated[MyCount - 1] = ArgStack[ArgStackPos];
                             }
                             else
@@ -364,7 +364,7 @@ namespace LanteVel
                                     break;
                             }
                             MyCount += 1;
-                            Array.Resize<object>(ref MyCreated, (int)MyCount);
+                            Array.Resize<object>(ref MyCreated, MyCount);
                             MyCreated[MyCount - 1] = ArgStack[ArgStackPos];
 
                             break;
@@ -376,7 +376,7 @@ namespace LanteVel
                                 // Execute UDF(User Defined Function of specified library)
                                 int ArgCnt, saveCounter, CRCBefore, CRCAfter;
                                 CmReadExecuteUDFItem(out udfn, out ArgCnt, out saveCounter, out CRCBefore, out CRCAfter);
-                                Array.Resize<object>(ref ArgStackNested, (int)(ArgCnt));
+                                Array.Resize<object>(ref ArgStackNested, ArgCnt);
                                 // Copy arguments of function to var stack
                                 for (int i = ArgCnt - 1; i >= 0; i--)
                                 {
@@ -393,7 +393,7 @@ namespace LanteVel
                                             Res = new EkReportVariable(this);
                                             ((EkReportVariable)Res).Local = true;
                                             MyCount += 1;
-                                            Array.Resize<object>(ref MyCreated, (int)MyCount);
+                                            Array.Resize<object>(ref MyCreated, MyCount);
                                             MyCreated[MyCount - 1] = Res;
                                             break;
                                         }
@@ -406,7 +406,7 @@ namespace LanteVel
                                         {
                                             Res = new MemoryStream();
                                             MyCount += 1;
-                                            Array.Resize<object>(ref MyCreated, (int)MyCount);
+                                            Array.Resize<object>(ref MyCreated, MyCount);
                                             MyCreated[MyCount - 1] = Res;
                                             break;
                                         }
@@ -434,7 +434,7 @@ namespace LanteVel
                                     if (((EkReportVariable)Res).AsBoolean)
                                     {
                                         SkipIfsCount += 1;
-                                        Array.Resize<int>(ref SkipIfs, (int)SkipIfsCount);
+                                        Array.Resize<int>(ref SkipIfs, SkipIfsCount);
                                         SkipIfs[SkipIfsCount - 1] = saveCounter;
                                     }
                                     else

@@ -481,8 +481,8 @@ namespace LanteVel
 			double PicHeightMm = (_image.Height * 2540) / dpiY;
 
 			// size in twips
-			double PicWidthTw = ((double)_image.Width * (double)1440) / dpiX;
-			double PicHeightTw = ((double)_image.Height * (double)1440) / dpiY;
+			double PicWidthTw = (_image.Width * (double)1440) / dpiX;
+			double PicHeightTw = (_image.Height * (double)1440) / dpiY;
 
 
 			// propose new size
@@ -589,7 +589,7 @@ namespace LanteVel
      70 };
 			int SourceCount = (Source != null) ? Source.Length : 0;
 			byte[] StrBuf = new byte[SourceCount + SourceCount];
-			UInt32 i = (UInt32)0;
+			UInt32 i = 0;
 
 			for (; i <= SourceCount - 1; i++)
 			{
@@ -1111,7 +1111,7 @@ namespace LanteVel
 				catch
 				{
 					result = false;
-					g = (double)0;
+					g = 0;
 				}
 				if (result)
 				{

@@ -87,10 +87,10 @@ namespace RalraFen
 	    int ii = 4;
 	    while((ii <= len) && AldaTec.AldaTec.Digit(s[ii - 1])) ii++;
 
-	    string tmpn = AldaTec.AldaTec.Copy(s,4,(int)(ii - 4));
+	    string tmpn = AldaTec.AldaTec.Copy(s,4,ii - 4);
 
 	    FStrings[FCount - 1].n = Convert.ToUInt32(tmpn);
-	    FStrings[FCount - 1].text = AldaTec.AldaTec.Copy(s,(int)ii,(int)len);
+	    FStrings[FCount - 1].text = AldaTec.AldaTec.Copy(s,ii,len);
 
 	    if(FStrings[FCount - 1].n > FHighNumber)
 	      FHighNumber = (int)FStrings[FCount - 1].n;
@@ -117,10 +117,10 @@ namespace RalraFen
 	    int ii = 4;
 	    while((ii <= len) && AldaTec.AldaTec.Digit(s[ii - 1])) ii++;
 
-	    string tmpn = AldaTec.AldaTec.Copy(s,4,(int)(ii - 4));
+	    string tmpn = AldaTec.AldaTec.Copy(s,4,ii - 4);
 	    EKFontStr emp = new EKFontStr();
 	    emp.n = Convert.ToUInt32(tmpn);
-	    emp.text = AldaTec.AldaTec.Copy(s,(int)ii,(int)len);
+	    emp.text = AldaTec.AldaTec.Copy(s,ii,len);
 
 	    int ks = (int)emp.n;
 	    int k = FindNumber(emp.text); // Значение совпадает -- совпадают семейство и альтернативное имя

@@ -160,8 +160,8 @@ namespace RalraFen
 		{
 			FReplCount++;
 			System.Array.Resize(ref FRepl, FReplCount);
-			FRepl[FReplCount - 1].old = (int) vrepl;
-			FRepl[FReplCount - 1].new_ = (int) vnew;
+			FRepl[FReplCount - 1].old = vrepl;
+			FRepl[FReplCount - 1].new_ = vnew;
 			FReplSorted = false;
 		}
 		#endregion protected internal void AddRepl(int vrepl, int vnew)

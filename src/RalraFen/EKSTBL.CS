@@ -80,8 +80,8 @@ namespace RalraFen
 	  {
 	    int j= jj;
 	    while((j <= len) && AldaTec.AldaTec.Digit(s[j-1])) j++;
-	    CutNumber_result = AldaTec.AldaTec.Copy(s,(int)(jj),(int)(j-jj));
-	    s = AldaTec.AldaTec.Copy(s,(int)j,(int)len);
+	    CutNumber_result = AldaTec.AldaTec.Copy(s,jj,j - jj);
+	    s = AldaTec.AldaTec.Copy(s,j,len);
 	  }
 	else
 	  s = AldaTec.AldaTec.Copy(s,2,len);
@@ -100,8 +100,8 @@ namespace RalraFen
 	  int jj = kk + 6;
 	  int len = s.Length;
 	  while((jj <= len) && AldaTec.AldaTec.Digit(s[jj - 1])) jj++;
-	  s1 = AldaTec.AldaTec.Copy(s,1,(int)(kk - 1)) 
-	    + AldaTec.AldaTec.Copy(s,(int)jj,(int)len);
+	  s1 = AldaTec.AldaTec.Copy(s,1,kk - 1) 
+	    + AldaTec.AldaTec.Copy(s,jj,len);
 	}
       for(int ii = 0; ii <= FCount-1; ++ii)
 	{
@@ -114,8 +114,8 @@ namespace RalraFen
 		  int jj = ll + 6;
 		  int len = s2.Length;
 		  while((jj <= len) && AldaTec.AldaTec.Digit(s2[jj - 1])) jj++;
-		  s2 = AldaTec.AldaTec.Copy(s2,1,(int)(ll - 1)) 
-		    + AldaTec.AldaTec.Copy(s2,(int)jj,(int)len);
+		  s2 = AldaTec.AldaTec.Copy(s2,1,ll - 1) 
+		    + AldaTec.AldaTec.Copy(s2,jj,len);
 		}
 	      if(s2 == s1)
 		{
@@ -251,7 +251,7 @@ namespace RalraFen
 		  int jj = dd + 6;
 		  int j2 = jj;
 		  while((jj <= len) && AldaTec.AldaTec.Digit(s[jj - 1])) jj++;
-		  if(tmpn == AldaTec.AldaTec.Copy(s,(int)j2,(int)(jj - j2)))
+		  if(tmpn == AldaTec.AldaTec.Copy(s,j2,jj - j2))
 		    NewNeeded = true;
 		}
 
@@ -291,14 +291,14 @@ namespace RalraFen
 		      int j=k1;
 		      int len = s.Length;
 		      while((k1 <= len) && AldaTec.AldaTec.Digit(s[k1 - 1])) k1++;
-		      int k = Convert.ToInt32(AldaTec.AldaTec.Copy(s,(int)(j),(int)(k1 - j)));
+		      int k = Convert.ToInt32(AldaTec.AldaTec.Copy(s,j,k1 - j));
 		      int w = FOwnerEKS.FontTable.Old2New(k);
-		      s = AldaTec.AldaTec.Copy(s,1,(int)(jj - 1)) 
-			+ "\\f" + Convert.ToString(w).Trim() + AldaTec.AldaTec.Copy(s,(int)k1,(int)len);
+		      s = AldaTec.AldaTec.Copy(s,1,jj - 1) 
+			+ "\\f" + Convert.ToString(w).Trim() + AldaTec.AldaTec.Copy(s,k1,len);
 		    }
 		}
 
-	      for(int jj = 1; jj <= (int)(s.Length-3); ++jj)
+	      for(int jj = 1; jj <= s.Length - 3; ++jj)
 		{
 		  if(s[jj - 1]=='\\' && s[jj]=='c' && s[jj+1]=='f' && AldaTec.AldaTec.Digit(s[jj+2]))
 		    {
@@ -306,10 +306,10 @@ namespace RalraFen
 		      int j=k1;
 		      int len = s.Length;
 		      while((k1 <= len) && AldaTec.AldaTec.Digit(s[k1 - 1])) k1++;
-		      int k = Convert.ToInt32(AldaTec.AldaTec.Copy(s,(int)(j),(int)(k1 - j)));
+		      int k = Convert.ToInt32(AldaTec.AldaTec.Copy(s,j,k1 - j));
 		      int w = FOwnerEKS.ColorTable.Old2New(k);
-		      s = AldaTec.AldaTec.Copy(s,1,(int)(jj - 1)) 
-			+ "\\cf" + Convert.ToString(w).Trim() + AldaTec.AldaTec.Copy(s,(int)k1,(int)len);
+		      s = AldaTec.AldaTec.Copy(s,1,jj - 1) 
+			+ "\\cf" + Convert.ToString(w).Trim() + AldaTec.AldaTec.Copy(s,k1,len);
 		    }
 		}
       return s;
@@ -331,11 +331,11 @@ namespace RalraFen
 		  int jj = kk + 6;
 		  int len = s.Length;
 		  while((jj <= len) && AldaTec.AldaTec.Digit(s[jj - 1])) jj++;
-		  int icur = Convert.ToInt32(AldaTec.AldaTec.Copy(s,(int)(kk + 6),(int)(jj - (kk + 6))));
+		  int icur = Convert.ToInt32(AldaTec.AldaTec.Copy(s,kk + 6,jj - (kk + 6)));
 		  int inew = Old2New(icur);
 
-		  s = AldaTec.AldaTec.Copy(s,1,(int)(kk - 1)) 
-		    + "\\snext" + Convert.ToString(inew).Trim() + AldaTec.AldaTec.Copy(s,(int)jj,(int)len);
+		  s = AldaTec.AldaTec.Copy(s,1,kk - 1) 
+		    + "\\snext" + Convert.ToString(inew).Trim() + AldaTec.AldaTec.Copy(s,jj,len);
 		}
 
 	      kk = AldaTec.AldaTec.Pos("\\sbasedon", s);
@@ -344,11 +344,11 @@ namespace RalraFen
 		  int jj = kk + 9;
 		  int len = s.Length;
 		  while((jj <= len) && AldaTec.AldaTec.Digit(s[jj - 1])) jj++;
-		  int icur = Convert.ToInt32(AldaTec.AldaTec.Copy(s,(int)(kk + 9),(int)(jj - (kk + 9))));
+		  int icur = Convert.ToInt32(AldaTec.AldaTec.Copy(s,kk + 9,jj - (kk + 9)));
 		  int inew = Old2New(icur);
 
-		  s = AldaTec.AldaTec.Copy(s,1,(int)(kk - 1)) 
-		    + "\\sbasedon" + Convert.ToString(inew).Trim() + AldaTec.AldaTec.Copy(s,(int)jj,(int)len);
+		  s = AldaTec.AldaTec.Copy(s,1,kk - 1) 
+		    + "\\sbasedon" + Convert.ToString(inew).Trim() + AldaTec.AldaTec.Copy(s,jj,len);
 
 		}
 
@@ -358,11 +358,11 @@ namespace RalraFen
 		  int jj = kk + 6;
 		  int len = s.Length;
 		  while((jj <= len) && AldaTec.AldaTec.Digit(s[jj - 1])) jj++;
-		  int icur = Convert.ToInt32(AldaTec.AldaTec.Copy(s,(int)(kk + 6),(int)(jj - (kk + 6))));
+		  int icur = Convert.ToInt32(AldaTec.AldaTec.Copy(s,kk + 6,jj - (kk + 6)));
 		  int inew = Old2New(icur);
 
-		  s = AldaTec.AldaTec.Copy(s,1,(int)(kk - 1)) 
-		    + "\\slink" + Convert.ToString(inew).Trim() + AldaTec.AldaTec.Copy(s,(int)jj,(int)len);
+		  s = AldaTec.AldaTec.Copy(s,1,kk - 1) 
+		    + "\\slink" + Convert.ToString(inew).Trim() + AldaTec.AldaTec.Copy(s,jj,len);
 
 		}
 

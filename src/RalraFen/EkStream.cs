@@ -97,7 +97,7 @@ namespace RalraFen
             n = (byte)FStream.Read(Buffer.Mem, 0, 100); 
             if(n>0) 
             { 
-               c = (char)Buffer[0]; 
+               c = Buffer[0]; 
                switch (c) 
                { 
                   case '{':     // {, } - ограничители группы 
@@ -111,16 +111,16 @@ namespace RalraFen
                   case '\\':    // Команды 
                      if (n > 1) // Если в буфере что-то есть 
                      { 
-                        c = (char)Buffer[1]; 
+                        c = Buffer[1]; 
                         if (AldaTec.AldaTec.Letter(c))
                         { 
                            i = 2; FLastRead = "\\"; 
                            while ((AldaTec.AldaTec.Letter(c)) && (i <= n)) 
-                           { FLastRead = FLastRead + c; i = i + 1; if (i > n) c = '\0'; else c = (char)Buffer[i - 1]; } 
+                           { FLastRead = FLastRead + c; i = i + 1; if (i > n) c = '\0'; else c = Buffer[i - 1]; } 
                            FLastKey = FLastRead;   // Присвоить ключ 
-                           if (c == '-' && i <= n) { FLastParam = FLastParam + '-'; i = i + 1; if (i > n) c = '\0'; else c = (char)Buffer[i - 1]; } 
+                           if (c == '-' && i <= n) { FLastParam = FLastParam + '-'; i = i + 1; if (i > n) c = '\0'; else c = Buffer[i - 1]; } 
                            while ((AldaTec.AldaTec.Digit(c))&& (i <= n)) 
-                           { FLastParam = FLastParam + c; i = i + 1; if (i > n) c = '\0'; else c = (char)Buffer[i-1]; } 
+                           { FLastParam = FLastParam + c; i = i + 1; if (i > n) c = '\0'; else c = Buffer[i - 1]; } 
                            FLastRead = FLastRead + FLastParam; // Присвоить параметр 
                            if (c == ' ') { FLastRead = FLastRead + ' '; FLastDelimeter = " "; } 
                            Result = EKkwType.kwKeyWord;   
@@ -132,13 +132,13 @@ namespace RalraFen
                               if (n > 3) 
                               { 
                                  Result = EKkwType.kwHexChar; 
-                                 FLastRead = "\\'" + (char)Buffer[2] + (char)Buffer[3];   // hh 
+                                 FLastRead = "\\'" + Buffer[2] + Buffer[3];   // hh 
                               } 
                               else 
                               { 
                                  Result = EKkwType.kwNone; 
                                  FLastRead = "\\'"; 
-                                 if (n == 3) FLastRead = FLastRead + (char)Buffer[2]; 
+                                 if (n == 3) FLastRead = FLastRead + Buffer[2]; 
                               } 
                               break; 
                            case '\\': 
@@ -148,7 +148,7 @@ namespace RalraFen
                            case '{': 
                            case '}': 
                               Result = EKkwType.kwKeyChar; 
-                              FLastRead = "" + (char)Buffer[0] + c; 
+                              FLastRead = "" + Buffer[0] + c; 
                               break; 
                            case '*': 
                               Result = EKkwType.kwKeyDest; 
@@ -156,7 +156,7 @@ namespace RalraFen
                               break; 
                            default: 
                               Result = EKkwType.kwKeyChar; 
-                              FLastRead = "" + (char)Buffer[0] + c; 
+                              FLastRead = "" + Buffer[0] + c; 
                               break; 
                         } 
                      } 
@@ -217,13 +217,13 @@ namespace RalraFen
                   for (h = 0; h + tslen - 1 < cnt2; h++) 
                   { 
                      // Сравнить первый байт 
-                     if (FTests[0] == (char)Buffer[h]) 
+                     if (FTests[0] == Buffer[h]) 
                      { 
                         // Сравнить остальные 
                         found = true; 
                         for (int cnt = 1; cnt <= tslen-1; cnt++) 
                         { 
-                           if (FTests[cnt] != (char)Buffer[h + cnt]) 
+                           if (FTests[cnt] != Buffer[h + cnt]) 
                            { found = false; break; }  
                         } 
                         // Проверить результат аналогии 
@@ -285,7 +285,7 @@ namespace RalraFen
                n= FStream.Read(Buffers[cnt].Mem, 0, BlockSize); 
                while(true) 
                { 
-                  c = (char)Buffers[cnt][cnt2];  
+                  c = Buffers[cnt][cnt2];  
                   // Сравнить - "{" 
                   if ((c == '{') && (prev != '\\')) level = level + 1; 
                   // Сравнить с - "}" 
@@ -362,7 +362,7 @@ namespace RalraFen
                cnt= FStream.Read(Buffer.Mem, 0, blen); 
                while(true) 
                { 
-                  c = (char)Buffer[cnt2]; 
+                  c = Buffer[cnt2]; 
                   // Сравнить - "{" 
                   if ((c == '{') && (prev != '\\')) 
                      summ = summ + 1; 
@@ -426,7 +426,7 @@ namespace RalraFen
                cnt= FStream.Read(Buffer.Mem,0,BlockSize); 
                while(true) 
                { 
-                  c = (char)Buffer[cnt2]; 
+                  c = Buffer[cnt2]; 
                   // Если c=- "{" 
                   if ((c == '{') && (prev != '\\')) level = level + 1; 
                   // Если c=- "}" 
@@ -508,7 +508,7 @@ namespace RalraFen
          // 
          if (!(Result && Count >= 17)) 
          { 
-            Result = (bool)false; 
+            Result = false; 
             return Result; 
          } 
  
@@ -523,7 +523,7 @@ namespace RalraFen
                char c  = ' '; 
                while ((s < Count) && (c != '{')) 
                { 
-                  c = (char)Buffer[s]; 
+                  c = Buffer[s]; 
                   s = s + 1; 
                // Если найдена группа 
                } 
@@ -533,7 +533,7 @@ namespace RalraFen
                   string Param = "{"; 
                   while ((s < Count) && (level > 0)) 
                   { 
-                     char c2 = (char)Buffer[s]; 
+                     char c2 = Buffer[s]; 
                      Param = Param + c2; 
                      if (c2 == '{') level = level + 1; 
                      if (c2 == '}') level = level - 1; 
@@ -566,7 +566,7 @@ namespace RalraFen
          // 
          if (!(Result && Count >= 12)) 
          { 
-            Result = (bool)false; 
+            Result = false; 
             return Result; 
          } 
  
@@ -583,7 +583,7 @@ namespace RalraFen
                string Param = ""; 
                while ((i < Count) && (c != ';')) 
                { 
-                  c = (char)Buffer[i]; 
+                  c = Buffer[i]; 
                   Param = Param + c; 
                   i = i + 1; 
                } 
@@ -631,7 +631,7 @@ namespace RalraFen
                char c = ' '; 
                while ((s < Count) && (c != '{')) 
                { 
-                  c = (char)Buffer[s]; 
+                  c = Buffer[s]; 
                   s = s + 1; 
                } 
                // Если начало найдено, проинициализировать результат 
@@ -642,7 +642,7 @@ namespace RalraFen
                   string Param = "{"; 
                   while ((s < Count) && (l > 0)) 
                   { 
-                     char c2 = (char)Buffer[s]; 
+                     char c2 = Buffer[s]; 
                      Param = Param + c2; 
                      if (c2 == '{') l = l + 1; 
                      if (c2 == '}') l = l - 1; 
