@@ -4,9 +4,9 @@ namespace BraviTo
     public enum EkFormatType
     {
         fnNone = 0,               // NOFORMAT
-        fnFormattedPercent = 1,   // FEXP
-        fnStringMemo = 2,         // FFIX
-        fnTime = 3,               // FNUM
+        fnFormattedExponent = 1,  // FEXP
+        fnFormattedFixed = 2,     // FFIX
+        fnFormattedNumber = 3,    // FNUM
         fnFormattedCurrency = 4,  // FCUR
         fnGraphic = 5,            // FIMG
         fnLink = 6,               // FLNK

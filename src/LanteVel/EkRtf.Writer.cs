@@ -841,9 +841,9 @@ namespace LanteVel
 				case (int)BraviTo.EkFormatType.fnFormattedDate:
 				case (int)BraviTo.EkFormatType.fnBoolean:
 				case (int)BraviTo.EkFormatType.fnFormattedCurrency:
-				case (int)BraviTo.EkFormatType.fnFormattedPercent:
-				case (int)BraviTo.EkFormatType.fnStringMemo:
-				case (int)BraviTo.EkFormatType.fnTime:
+				case (int)BraviTo.EkFormatType.fnFormattedExponent:
+				case (int)BraviTo.EkFormatType.fnFormattedFixed:
+				case (int)BraviTo.EkFormatType.fnFormattedNumber:
 				case (int)BraviTo.EkFormatType.fnFormattedInteger:
 					wr(@"\lang" + sLang + " " + txt2rtf(GetFieldString(DataIndex, FieldIndex, fmt)) + soutrtf);
 					break;
