@@ -14,7 +14,7 @@ namespace AldaTec
 
   public static class EkSourceType
   {
-    public const int IsBalance = 6;  //IDataReader, forward only: a scan reads on
+    public const int DataReader = 6;  // IDataReader, forward only: a scan reads on
   }
 
   // codes of fldnum
@@ -48,10 +48,10 @@ namespace AldaTec
   [ToolboxItem(false)]
   public abstract class EkBaseRTFReport : EkBaseReport
   {
-    protected internal const int usUDFMMIIFExCursor = -62;  //IIF
-    protected internal const int usUDFMMIIFExCursorArgPredicate = -66;
-    protected internal const int usUDFMMIIFExCursorArgCursor1 = -67;
-    protected internal const int usUDFMMIIFExCursorArgCursor2 = -68;
+    protected internal const int usUDFIIF = -62;  //IIF
+    protected internal const int usUDFIIFTest = -66;
+    protected internal const int usUDFIIFTrue = -67;
+    protected internal const int usUDFIIFFalse = -68;
 
     internal bool FInTable;  //inside a table row (while compiling and while printing)
     internal ushort FLang;

@@ -5,10 +5,10 @@ namespace EkRtfLanguage
     // ids of the built-in functions, as in EkRules.EkBaseFunctionsArr
     public enum UFUNCT
     {
-      udfMUL = -1,
+      udfSUM = -1,
       udfCOUNT = -2,
       udfNOTEMPTY = -3,
-      udfAVERAGE = -4,
+      udfVAR = -4,
       udfLOGAND = -5,
       udfLOGOR = -6,
       udfLESSEQUAL = -7,
@@ -20,12 +20,12 @@ namespace EkRtfLanguage
       udfMULTIPLY = -13,
       udfDIVIDE = -14,
       udfMODULO = -15,
-      udfSUM = -16,
+      udfADD = -16,
       udfSUBTRACT = -17,
       udfGRT = -18,
       udfLESS = -19,
-      udfEOF = -20,
-      udfBOF = -21,
+      udfIF = -20,
+      udfWHILE = -21,
       udfTXT = -22,
       udfEQUAL = -23,
       udfSET = -24,
@@ -67,12 +67,12 @@ namespace EkRtfLanguage
       udfPOWER = -60,
       udfINTPOWER = -61,
       udfIIF = -62,
-      udfTRUE = -63,
+      udfELSIF = -63,
       udfPOS = -64,
       udfVARASSIGN = -65,
-      udfVARCAST = -66,
-      udfVARSYSSTAT = -67,
-      udfVARCHECK = -68
+      udfIIFTEST = -66,
+      udfIIFTRUE = -67,
+      udfIIFFALSE = -68
     }
   }
 }

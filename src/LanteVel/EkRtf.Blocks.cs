@@ -426,10 +426,10 @@ namespace LanteVel
                                     ArgStackCount++;
                                     Array.Resize<object>(ref ArgStack, ArgStackCount);
                                 }
-                                if ((udfn != -67 && udfn != -68))
+                                if ((udfn != usUDFIIFTrue && udfn != usUDFIIFFalse))
                                     ArgStack[ArgStackPos] = Res;
 
-                                if (udfn == -66) // Iif(...) function
+                                if (udfn == usUDFIIFTest) // Iif(...) function
                                 {
                                     if (((EkReportVariable)Res).AsBoolean)
                                     {
@@ -439,7 +439,7 @@ namespace LanteVel
                                     }
                                     else
                                     {
-                                        SkipIifPart(-67, saveCounter, ref ArgStack, ref ArgStackPos, ref ArgStackCount,
+                                        SkipIifPart(usUDFIIFTrue, saveCounter, ref ArgStack, ref ArgStackPos, ref ArgStackCount,
                                                      ref ArgStackNested, ref MyCount, ref MyCreated, ref RCont, ref RContExpr);
                                     }
                                 }
@@ -449,9 +449,9 @@ namespace LanteVel
                                     if (Array.IndexOf<int>(SkipIfs,saveCounter) > -1)
                                         SkipPart = true;
                                 }
-                                if (udfn == -67 && SkipPart)
+                                if (udfn == usUDFIIFTrue && SkipPart)
                                 {
-                                    SkipIifPart(-68, saveCounter, ref ArgStack, ref ArgStackPos, ref ArgStackCount,
+                                    SkipIifPart(usUDFIIFFalse, saveCounter, ref ArgStack, ref ArgStackPos, ref ArgStackCount,
                                                  ref ArgStackNested, ref MyCount, ref MyCreated, ref RCont, ref RContExpr);
                                 }
                                 break;

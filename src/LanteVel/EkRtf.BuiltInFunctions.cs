@@ -21,7 +21,7 @@ namespace LanteVel
       int MyLen, MyInt, IntLength, IntSign;
       switch (udfnumber)
       {
-        case (int)ER.UFUNCT.udfMUL:
+        case (int)ER.UFUNCT.udfSUM:
           if (Args[0] is AldaTec.EkReportVariable)
           {
             (Args[1] as AldaTec.EkReportVariable).AsFloat
@@ -62,7 +62,7 @@ namespace LanteVel
             AldaTec.EkDataField).Value).Trim(),"")> 0)
               (Args[1] as AldaTec.EkReportVariable).AsFloat++;
           break;
-        case (int)ER.UFUNCT.udfAVERAGE:
+        case (int)ER.UFUNCT.udfVAR:
           break;
         //Logical and
         case (int)ER.UFUNCT.udfLOGAND:
@@ -470,7 +470,7 @@ namespace LanteVel
           (UDFResult as AldaTec.EkReportVariable).AsFloat = Y - P;
           break;
         //Operation sum
-        case (int)ER.UFUNCT.udfSUM:
+        case (int)ER.UFUNCT.udfADD:
           if(!(Args[0] is AldaTec.EkDataField || Args[0] is
           AldaTec.EkReportVariable))
             throw new Exception("Operand type unknown. Operation \"+\", "
@@ -658,10 +658,10 @@ namespace LanteVel
             < 0;
           (UDFResult as AldaTec.EkReportVariable).AsBoolean = bl;
           break;
-        //Functions eof,bof,true
-        case (int)ER.UFUNCT.udfEOF:
-        case (int)ER.UFUNCT.udfBOF:
-        case (int)ER.UFUNCT.udfTRUE:
+        //Functions IF, WHILE, ELSIF
+        case (int)ER.UFUNCT.udfIF:
+        case (int)ER.UFUNCT.udfWHILE:
+        case (int)ER.UFUNCT.udfELSIF:
           bl = false;
           if(Args[0] is AldaTec.EkReportVariable)
             bl = (Args[0] as AldaTec.EkReportVariable).AsBoolean;
@@ -1763,8 +1763,8 @@ namespace LanteVel
           (UDFResult as AldaTec.EkReportVariable).AsInteger =
             AldaTec.AldaTec.Pos(L0.AsString,st);
           break;
-        //Variable name extension udfVARCAST
-        case (int)ER.UFUNCT.udfVARCAST:
+        //IIF test: the boolean first argument
+        case (int)ER.UFUNCT.udfIIFTEST:
           if(!(Args[0] is AldaTec.EkDataField || Args[0] is
           AldaTec.EkReportVariable))
             throw new
@@ -1783,11 +1783,11 @@ namespace LanteVel
           (UDFResult as AldaTec.EkReportVariable).AsBoolean =
             L0.AsBoolean;
           break;
-        //System variable extension udfVARSYSSTAT
-        case (int)ER.UFUNCT.udfVARSYSSTAT:
+        //IIF value if TRUE
+        case (int)ER.UFUNCT.udfIIFTRUE:
           break;
-        //Check variable extension udfVARCHECK
-        case (int)ER.UFUNCT.udfVARCHECK:
+        //IIF value if FALSE
+        case (int)ER.UFUNCT.udfIIFFALSE:
           break;
 
         //Else unknown UDF function code

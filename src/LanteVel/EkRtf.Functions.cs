@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
+using EkRtfLanguage;
 
 
 namespace LanteVel
@@ -260,15 +261,15 @@ namespace LanteVel
 
             switch (udfnumber)
             {
-                case -38:
-                case -37:
-                case -36:
-                case -35:
-                case -34:
-                case -33:
+                case (int)ER.UFUNCT.udfLASTDTA:
+                case (int)ER.UFUNCT.udfFIRSTDTA:
+                case (int)ER.UFUNCT.udfPRIORDTA:
+                case (int)ER.UFUNCT.udfNEXTDTA:
+                case (int)ER.UFUNCT.udfBOFDTA:
+                case (int)ER.UFUNCT.udfEOFDTA:
                     break;
 
-                case -4: // VAR()
+                case (int)ER.UFUNCT.udfVAR: // VAR()
                     for (i = 0; i <= ArgCount - 1; i++)
                     {
                         if (
@@ -291,9 +292,9 @@ namespace LanteVel
                     break; // VAR()
 
 
-                case -3: // CTS()
-                case -2: // CTN()
-                case -1: // SUM()
+                case (int)ER.UFUNCT.udfNOTEMPTY: // CTS()
+                case (int)ER.UFUNCT.udfCOUNT: // CTN()
+                case (int)ER.UFUNCT.udfSUM: // SUM()
                     if (((Args[1] is string) && ((Args[1] as string).Trim().Length == 0)) ||
                         ((Args[1] is AldaTec.EkReportVariable) && (Args[1] as AldaTec.EkReportVariable).Local))
                         throw new Exception("Illegal function use: " + ishexpr + " - SUM CTN CTS functions may be used only with second argument as a variable");

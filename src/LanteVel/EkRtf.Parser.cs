@@ -262,7 +262,7 @@ namespace LanteVel
 			int arg2;
 			arg1 = 0;
 			arg2 = 0;
-			if (udfnumber == usUDFMMIIFExCursor)
+			if (udfnumber == usUDFIIF)
 			{
 				arg1 = GetNextIifNumber();
 			}
@@ -318,18 +318,18 @@ namespace LanteVel
 						}
 						throw new Exception("Cannot use " + fldname + " as argument for another expression");
 				}
-				if (udfnumber == usUDFMMIIFExCursor)
+				if (udfnumber == usUDFIIF)
 				{
 					switch (iArg)
 					{
 						case 0:
-							CmSaveExecuteUDFItem(usUDFMMIIFExCursorArgPredicate, 1, arg1, iArg, usUDFMMIIFExCursor);
+							CmSaveExecuteUDFItem(usUDFIIFTest, 1, arg1, iArg, usUDFIIF);
 							break;
 						case 1:
-							CmSaveExecuteUDFItem(usUDFMMIIFExCursorArgCursor1, 1, arg1, iArg, usUDFMMIIFExCursor);
+							CmSaveExecuteUDFItem(usUDFIIFTrue, 1, arg1, iArg, usUDFIIF);
 							break;
 						case 2:
-							CmSaveExecuteUDFItem(usUDFMMIIFExCursorArgCursor2, 1, arg1, iArg, usUDFMMIIFExCursor);
+							CmSaveExecuteUDFItem(usUDFIIFFalse, 1, arg1, iArg, usUDFIIF);
 							break;
 					}
 				}

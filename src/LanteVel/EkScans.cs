@@ -735,7 +735,7 @@ namespace LanteVel
 		{
 			EkScanInfo Tmp = FArrScanInfo[FNum-1];
 
-			if (!Tmp.IsWhile && Tmp.Data.SourceType != AldaTec.EkSourceType.IsBalance)
+			if (!Tmp.IsWhile && Tmp.Data.SourceType != AldaTec.EkSourceType.DataReader)
 			{
 				
 				Tmp.Data.First();
