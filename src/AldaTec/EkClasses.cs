@@ -44,9 +44,7 @@ namespace AldaTec
 
 		protected internal EkColorType GetColor()
 		{
-			EkColorType return_value;
-			return_value = (EkColorType)(fb<<16 | fg<<8 | fr);
-			return return_value;
+			return (EkColorType)(fb<<16 | fg<<8 | fr);
 		}
 		protected internal void SetColor(EkColorType Value)
 		{

@@ -491,8 +491,7 @@ namespace AldaTec
 
         public Int32 Add(EkReportDataItem Value)
         {
-            Int32 returnValue = List.Add(Value);
-            return returnValue;
+            return List.Add(Value);
         }
 
         public int Add(DataTable Source, string Alias)
@@ -500,8 +499,7 @@ namespace AldaTec
             EkReportDataItem newItem = new EkReportDataItem();
             newItem.Source = Source;
             newItem.Alias = Alias;
-            Int32 returnValue = List.Add(newItem);
-            return returnValue;
+            return List.Add(newItem);
         }
 
         public int Add(DataView Source, string Alias)
@@ -509,8 +507,7 @@ namespace AldaTec
             EkReportDataItem newItem = new EkReportDataItem();
             newItem.Source = Source;
             newItem.Alias = Alias;
-            Int32 returnValue = List.Add(newItem);
-            return returnValue;
+            return List.Add(newItem);
         }
 
         public int Add(DataRow[] Source, string Alias)
@@ -518,8 +515,7 @@ namespace AldaTec
             EkReportDataItem newItem = new EkReportDataItem();
             newItem.Source = Source;
             newItem.Alias = Alias;
-            Int32 returnValue = List.Add(newItem);
-            return returnValue;
+            return List.Add(newItem);
         }
 
         public int Add(DataRowView[] Source, string Alias)
@@ -527,8 +523,7 @@ namespace AldaTec
             EkReportDataItem newItem = new EkReportDataItem();
             newItem.Source = Source;
             newItem.Alias = Alias;
-            Int32 returnValue = List.Add(newItem);
-            return returnValue;
+            return List.Add(newItem);
         }
 
         public int Add(DataRow Source, string Alias)
@@ -536,8 +531,7 @@ namespace AldaTec
             EkReportDataItem newItem = new EkReportDataItem();
             newItem.Source = Source;
             newItem.Alias = Alias;
-            Int32 returnValue = List.Add(newItem);
-            return returnValue;
+            return List.Add(newItem);
         }
 
         public int Add(DataRowView Source, string Alias)
@@ -545,8 +539,7 @@ namespace AldaTec
             EkReportDataItem newItem = new EkReportDataItem();
             newItem.Source = Source;
             newItem.Alias = Alias;
-            Int32 returnValue = List.Add(newItem);
-            return returnValue;
+            return List.Add(newItem);
         }
 
         public int Add(IDataReader Source, string Alias)
@@ -554,14 +547,12 @@ namespace AldaTec
             EkReportDataItem newItem = new EkReportDataItem();
             newItem.Source = Source;
             newItem.Alias = Alias;
-            Int32 returnValue = List.Add(newItem);
-            return returnValue;
+            return List.Add(newItem);
         }
 
         public Int32 IndexOf(EkReportDataItem Value)
         {
-            Int32 returnValue = List.IndexOf(Value);
-            return returnValue;
+            return List.IndexOf(Value);
         }
 
         public int FindAlias(string Value)
@@ -614,8 +605,7 @@ namespace AldaTec
 
         public Boolean Contains(EkReportDataItem Value)
         {
-            Boolean returnValue = List.Contains(Value);
-            return returnValue;
+            return List.Contains(Value);
         }
     
     }
