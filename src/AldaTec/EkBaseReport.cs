@@ -110,8 +110,7 @@ namespace AldaTec
       byte[] bs = null;
       Array.Resize<byte>(ref bs, 1);
       bs[0] = n;
-      char ch = FWriteEncoding.GetString(bs)[0];
-      return ch;
+      return FWriteEncoding.GetString(bs)[0];
     }
 
     protected override void Dispose(bool Disposing)
@@ -653,8 +652,7 @@ namespace AldaTec
           Buffer.Append(Format[(int)(i - 1)]);
         i++;
       }
-      uint rs = (uint)Buffer.Length;
-      return rs;
+      return (uint)Buffer.Length;
     }
 
     /// <summary>
@@ -2897,8 +2895,7 @@ namespace AldaTec
 
     public virtual string CreateTmpFileName()
     {
-      string Result = System.IO.Path.GetTempFileName();
-      return Result;
+      return System.IO.Path.GetTempFileName();
     }
 
     public void DeleteFile(string FileName)
@@ -2953,8 +2950,7 @@ namespace AldaTec
     /// <param name="VarName">variable name</param>
     public EkReportVariable VarByName(string VarName)
     {
-      EkReportVariable Result = FVarList[VarName] as EkReportVariable;
-      return Result;
+      return FVarList[VarName] as EkReportVariable;
     }
 
     /// <summary>

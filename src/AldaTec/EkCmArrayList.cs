@@ -14,7 +14,6 @@ namespace AldaTec
         {
             get
             {
-                int FPosition = this.FPosition;
                 return FPosition;
             }
             set

@@ -26,8 +26,7 @@ namespace AldaTec
 
         protected internal object GetValue()
         {
-            object ret = Source.GetItemByIndex(ColumnIndex);
-            return ret;
+            return Source.GetItemByIndex(ColumnIndex);
         }
 
         public void Free()

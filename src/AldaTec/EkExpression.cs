@@ -14,7 +14,6 @@ namespace AldaTec
         {
             get
             {
-                int FCount = this.FCount;
                 return FCount;
             }
         }
@@ -94,8 +93,7 @@ namespace AldaTec
 
         public EkOperand get_Operand(int index)
         {
-            EkOperand Result = GetOperand(index);
-            return Result;
+            return GetOperand(index);
         }
 
         public void Free()

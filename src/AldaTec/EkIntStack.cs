@@ -57,7 +57,6 @@ namespace AldaTec
         {
             get
             {
-                int FCount = this.FCount;
                 return FCount;
             }
         }

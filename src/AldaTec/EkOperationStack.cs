@@ -39,7 +39,6 @@ namespace AldaTec
         {
             get
             {
-                int FCount = this.FCount;
                 return FCount;
             }
         }
@@ -96,8 +95,7 @@ namespace AldaTec
 
         public EkOperand get_Operation(int index)
         {
-            EkOperand Result = GetOperation(index);
-            return Result;
+            return GetOperation(index);
         }
 
         public void Free()

@@ -254,8 +254,7 @@ namespace AldaTec
 
         public bool Bof()
         {
-            bool ret = Position == 0;
-            return ret;
+            return Position == 0;
         }
 
         public bool Eof()
@@ -448,8 +447,7 @@ namespace AldaTec
 
         internal EkReportDataItem GetItem(int Index)
         {
-            EkReportDataItem item = (EkReportDataItem)List[Index];
-            return item;
+            return (EkReportDataItem)List[Index];
         }
 
         internal void SetItem(int Index, EkReportDataItem Value)

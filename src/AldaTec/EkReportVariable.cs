@@ -17,7 +17,6 @@ namespace AldaTec
         {
             get
             {
-                EkBaseReport FOwnerBaseReport = this.FOwnerBaseReport;
                 return FOwnerBaseReport;
             }
         }
@@ -26,7 +25,6 @@ namespace AldaTec
         {
             get
             {
-                bool FLocal = this.FLocal;
                 return FLocal;
             }
             set
@@ -39,8 +37,7 @@ namespace AldaTec
         {
             get
             {
-                string AsString = GetAsString();
-                return AsString;
+                return GetAsString();
             }
             set
             {
@@ -52,8 +49,7 @@ namespace AldaTec
         {
             get
             {
-                double AsFloat = GetAsFloat();
-                return AsFloat;
+                return GetAsFloat();
             }
             set
             {
@@ -65,8 +61,7 @@ namespace AldaTec
         {
             get
             {
-                long AsInteger = GetAsInteger();
-                return AsInteger;
+                return GetAsInteger();
             }
             set
             {
@@ -78,8 +73,7 @@ namespace AldaTec
         {
             get
             {
-                int AsInt32 = GetAsInt32();
-                return AsInt32;
+                return GetAsInt32();
             }
             set
             {
@@ -91,8 +85,7 @@ namespace AldaTec
         {
             get
             {
-                DateTime AsDate = GetAsDate();
-                return AsDate;
+                return GetAsDate();
             }
             set
             {
@@ -104,8 +97,7 @@ namespace AldaTec
         {
             get
             {
-                DateTime AsDateTime = GetAsDateTime();
-                return AsDateTime;
+                return GetAsDateTime();
             }
             set
             {
@@ -117,8 +109,7 @@ namespace AldaTec
         {
             get
             {
-                bool AsBoolean = GetAsBoolean();
-                return AsBoolean;
+                return GetAsBoolean();
             }
             set
             {
@@ -130,7 +121,6 @@ namespace AldaTec
         {
             get
             {
-                string FVarName = this.FVarName;
                 return FVarName;
             }
         }
@@ -139,7 +129,6 @@ namespace AldaTec
         {
             get
             {
-                string FValue = this.FValue;
                 return FValue;
             }
         }
@@ -148,8 +137,7 @@ namespace AldaTec
         {
             get
             {
-                EkDataType DataType = GetDataType();
-                return DataType;
+                return GetDataType();
             }
             set
             {
@@ -161,8 +149,7 @@ namespace AldaTec
         {
             get
             {
-                string DataTypeText = GetDataTypeText();
-                return DataTypeText;
+                return GetDataTypeText();
             }
         }
         [Browsable(false)]
@@ -170,8 +157,7 @@ namespace AldaTec
         {
             get
             {
-                int DataTypeNumber = GetDataTypeNumber();
-                return DataTypeNumber;
+                return GetDataTypeNumber();
             }
         }
 
@@ -200,7 +186,6 @@ namespace AldaTec
 
         internal EkDataType GetDataType()
         {
-            EkDataType FDataType = this.FDataType;
             return FDataType;
         }
         internal string GetDataTypeText()
@@ -208,29 +193,22 @@ namespace AldaTec
             switch (DataType)
             {
                 case EkDataType.ekdtUnknown:
-                    string Result1 = "Unknown";
-                    return Result1;
+                    return "Unknown";
                 case  EkDataType.ekdtString:
-                    string Result2 = "String";
-                    return Result2;
+                    return "String";
                 case EkDataType.ekdtNumber:
-                    string Result4 = "Number";
-                    return Result4;
+                    return "Number";
                 case EkDataType.ekdtBoolean:
-                    string Result5 = "Boolean";
-                    return Result5;
+                    return "Boolean";
                 case EkDataType.ekdtDateTime:
-                    string Result8 = "DateTime";
-                    return Result8;
+                    return "DateTime";
              }
-                string Result = "Unknown";
-                return Result;
+                return "Unknown";
         }
 
         internal int GetDataTypeNumber()
         {
-           int Result = AldaTec.DataType2Int(DataType);
-           return Result;
+           return AldaTec.DataType2Int(DataType);
         }
         internal void SetDataType(EkDataType Value)
         {
@@ -300,8 +278,7 @@ namespace AldaTec
                     }
                 }
 
-                double Result = Convert.ToDouble(sa, OwnerBaseReport != null ? OwnerBaseReport.NumberFormat() : CultureInfo.InvariantCulture.NumberFormat);
-                return Result;
+                return Convert.ToDouble(sa, OwnerBaseReport != null ? OwnerBaseReport.NumberFormat() : CultureInfo.InvariantCulture.NumberFormat);
         }
 
         protected internal void SetAsFloat(double Value)
@@ -331,8 +308,7 @@ namespace AldaTec
                 {
                     sa = "0";
                 }
-                long Result = Convert.ToInt64(sa);
-                return Result;
+                return Convert.ToInt64(sa);
 
         }
 
@@ -350,8 +326,7 @@ namespace AldaTec
                 {
                     sa = "0";
                 }
-                int Result = Convert.ToInt32(sa);
-                return Result;
+                return Convert.ToInt32(sa);
 
         }
         protected internal void SetAsInt32(int Value)
@@ -361,8 +336,7 @@ namespace AldaTec
         }
         protected internal DateTime GetAsDate()
         {
-                DateTime Result = AldaTec.VarStrToDate(this.FValue);
-                return Result;
+                return AldaTec.VarStrToDate(this.FValue);
         }
         protected internal void SetAsDate(DateTime Value)
         {
@@ -371,8 +345,7 @@ namespace AldaTec
         }
         protected internal DateTime GetAsDateTime()
         {
-                DateTime Result = AldaTec.VarStrToDateTime(this.FValue);
-                return Result;
+                return AldaTec.VarStrToDateTime(this.FValue);
         }
         protected internal void SetAsDateTime(DateTime Value)
         {

@@ -12,7 +12,6 @@ namespace AldaTec
         {
             get
             {
-                EkBaseReport FOwnerBaseReport = this.FOwnerBaseReport;
                 return FOwnerBaseReport;
             }
             set
@@ -37,16 +36,14 @@ namespace AldaTec
         }
         public override bool ContainsKey(object Key)
         {
-            bool Result = base.ContainsKey((Key as string).ToUpper());
-            return Result;
+            return base.ContainsKey((Key as string).ToUpper());
         }
 
         public override object this[object key]
         {
             get
             {
-                object Result = base[(key as string).ToUpper()];
-                return Result;
+                return base[(key as string).ToUpper()];
             }
             set
             {

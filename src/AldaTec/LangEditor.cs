@@ -17,8 +17,7 @@ namespace AldaTec
 
         public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
         {
-            UITypeEditorEditStyle Result = UITypeEditorEditStyle.DropDown;
-            return Result;
+            return UITypeEditorEditStyle.DropDown;
         }
         public override Object EditValue(ITypeDescriptorContext context, IServiceProvider provider, Object value)
         {

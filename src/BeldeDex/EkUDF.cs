@@ -87,8 +87,7 @@ namespace BeldeDex
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		public EkUDFOnCalculate get_OnCalculate()
 		{
-			EkUDFOnCalculate Result = this.FOnCalculate;
-			return Result;
+			return this.FOnCalculate;
 		}
 		#endregion public EkUDFOnCalculate get_OnCalculate()
 
@@ -106,8 +105,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				EkUDFCollection Result = this.FOwnerCollection;
-				return Result;
+				return this.FOwnerCollection;
 			}
 		}
 		#endregion [Browsable(false)] public EkUDFCollection OwnerCollection { get; }
@@ -140,8 +138,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				string Result = this.FName;
-				return Result;
+				return this.FName;
 			}
 			set
 			{
@@ -156,8 +153,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				ushort Result = this.FArgMinCount;
-				return Result;
+				return this.FArgMinCount;
 			}
 			set
 			{
@@ -172,8 +168,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				ushort Result = this.FArgMaxCount;
-				return Result;
+				return this.FArgMaxCount;
 			}
 			set
 			{
@@ -188,8 +183,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				BraviTo.EkUDFResultType Result = this.FResultType;
-				return Result;
+				return this.FResultType;
 			}
 			set
 			{

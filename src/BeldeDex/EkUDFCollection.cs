@@ -14,8 +14,7 @@ namespace BeldeDex
 		#region internal EkUDF GetEkUDF(int Index)
 		internal EkUDF GetEkUDF(int Index)
 		{
-			EkUDF Result = (EkUDF)List[Index];
-			return Result;
+			return (EkUDF)List[Index];
 		}
 		#endregion internal EkUDF GetEkUDF(int Index)
 
@@ -82,8 +81,7 @@ namespace BeldeDex
 		#region public int IndexOf(EkUDF Value)
 		public int IndexOf(EkUDF Value)
 		{
-			int Result = List.IndexOf(Value);
-			return Result;
+			return List.IndexOf(Value);
 		}
 		#endregion public int IndexOf(EkUDF Value)
 
@@ -121,8 +119,7 @@ namespace BeldeDex
 		#region public bool Contains(EkUDF Value)
 		public bool Contains(EkUDF Value)
 		{
-			bool Result = List.Contains(Value);
-			return Result;
+			return List.Contains(Value);
 		}
 		#endregion public bool Contains(EkUDF Value)
 
@@ -132,8 +129,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				EkUDF Result = GetEkUDF(Index);
-				return Result;
+				return GetEkUDF(Index);
 			}
 			set
 			{
@@ -145,8 +141,7 @@ namespace BeldeDex
 		#region public EkUDF get_Udf(Int32 Index)
 		public EkUDF get_Udf(Int32 Index)
 		{
-			EkUDF Result = GetEkUDF(Index);
-			return Result;
+			return GetEkUDF(Index);
 		}
 		#endregion public EkUDF get_Udf(Int32 Index)
 
@@ -164,8 +159,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				EkUDFList Result = FEkUDFList;
-				return Result;
+				return FEkUDFList;
 			}
 		}
 		#endregion [Browsable(false)] public EkUDFList EkUDFList { get; }

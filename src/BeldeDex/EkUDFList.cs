@@ -41,8 +41,7 @@ namespace BeldeDex
 		#region protected internal int GetCount()
 		protected internal int GetCount()
 		{
-			int Result = Functions.Count;
-			return Result;
+			return Functions.Count;
 		}
 		#endregion protected internal int GetCount()
 
@@ -101,8 +100,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				Int32 Result = GetCount();
-				return Result;
+				return GetCount();
 			}
 		}
 		#endregion [Browsable(false)] public Int32 Count { get; }
@@ -113,8 +111,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				EkFuncListForm.FunctionsForm Result = FDesignerForm;
-				return Result;
+				return FDesignerForm;
 			}
 			set
 			{
@@ -129,8 +126,7 @@ namespace BeldeDex
 		{
 			get
 			{
-				EkUDFCollection Result = FFunctions;
-				return Result;
+				return FFunctions;
 			}
 			set
 			{

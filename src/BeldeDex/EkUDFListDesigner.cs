@@ -48,8 +48,7 @@ namespace BeldeDex
 					actions = new DesignerVerbCollection();
 					actions.Add(new DesignerVerb("Functions ...", new EventHandler(ChangeFunctions)));
 				}
-				DesignerVerbCollection Result = actions;
-				return Result;
+				return actions;
 			}
 		}
 		#endregion [Browsable(false)] public override DesignerVerbCollection Verbs { get; }

@@ -61,8 +61,7 @@ namespace EkFuncListForm
 		{
 			get
 			{
-				Component Result = FParentComponent;
-				return Result;
+				return FParentComponent;
 			}
 			set
 			{
@@ -77,8 +76,7 @@ namespace EkFuncListForm
 		{
 			get
 			{
-				EkUDFListDesigner Result = FOwnerDesigner;
-				return Result;
+				return FOwnerDesigner;
 			}
 			set
 			{

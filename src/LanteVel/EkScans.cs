@@ -65,9 +65,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = FCmPosition;
-				return Result;
+				return FCmPosition;
 			}
          
             
@@ -79,9 +77,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = FEntryCmPosition;
-				return Result;
+				return FEntryCmPosition;
 			}
          
             
@@ -92,9 +88,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FNewPage;
-				return Result;
+				return FNewPage;
 			}
          
             
@@ -106,9 +100,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FNoEof;
-				return Result;
+				return FNoEof;
 			}
 
          
@@ -122,9 +114,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FIsCompleted;
-				return Result;
+				return FIsCompleted;
 			}
         
             
@@ -140,9 +130,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FIsEntry;
-				return Result;
+				return FIsEntry;
 			}
          
             
@@ -154,9 +142,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FIsFooter;
-				return Result;
+				return FIsFooter;
 			}
          
             
@@ -171,9 +157,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FIsWhile;
-				return Result;
+				return FIsWhile;
 			}
          
             
@@ -185,9 +169,7 @@ namespace LanteVel
 		
  			get 
 			{
-				string Result;
-				Result = FWhileString;
-				return Result;
+				return FWhileString;
 			}
          
             
@@ -199,9 +181,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FScanManageResult;
-				return Result;
+				return FScanManageResult;
 			}
         
             
@@ -217,9 +197,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = FeklngId;
-				return Result;
+				return FeklngId;
 			}
          
             
@@ -232,9 +210,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FFirstPass;
-				return Result;
+				return FFirstPass;
 			}
         
             
@@ -250,9 +226,7 @@ namespace LanteVel
 		
  			get 
 			{
-				bool Result;
-				Result = FBalance;
-				return Result;
+				return FBalance;
 			}
         
             
@@ -268,9 +242,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = FFullBalance;
-				return Result;
+				return FFullBalance;
 			}
         
             
@@ -286,9 +258,7 @@ namespace LanteVel
 		
  			get 
 			{
-				string Result;
-				Result = FEmptyBalanceS;
-				return Result;
+				return FEmptyBalanceS;
 			}
         
             
@@ -304,9 +274,7 @@ namespace LanteVel
 		
  			get 
 			{
-				EkRtf Result;
-				Result = FOwnerReport;
-				return Result;
+				return FOwnerReport;
 			}
          
             
@@ -317,9 +285,7 @@ namespace LanteVel
 		{
  			get 
 			{
-				int Result;
-				Result = FNumber;
-				return Result;
+				return FNumber;
 			}
 		}
 
@@ -329,9 +295,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = FLevel;
-				return Result;
+				return FLevel;
 			}
          
             
@@ -343,9 +307,7 @@ namespace LanteVel
 		
  			get 
 			{
-				AldaTec.EkReportDataItem Result;
-				Result = FData;
-				return Result;
+				return FData;
 			}
          
             
@@ -445,9 +407,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = FElsIfCount;
-				return Result;
+				return FElsIfCount;
 			}
         
             
@@ -463,9 +423,7 @@ namespace LanteVel
 		
  			get 
 			{
-				ushort Result;
-				Result = FScLevel;
-				return Result;
+				return FScLevel;
 			}
          
             
@@ -477,9 +435,7 @@ namespace LanteVel
 		
  			get 
 			{
-				ushort Result;
-				Result = FScCount;
-				return Result;
+				return FScCount;
 			}
          
             
@@ -491,9 +447,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = GetScanPnt();
-				return Result;
+				return GetScanPnt();
 			}
          
             
@@ -505,9 +459,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = GetScanEntryPnt();
-				return Result;
+				return GetScanEntryPnt();
 			}
          
             
@@ -519,9 +471,7 @@ namespace LanteVel
 		
  			get 
 			{
-				int Result;
-				Result = GetCurrentScanNum();
-				return Result;
+				return GetCurrentScanNum();
 			}
          
             
@@ -533,9 +483,7 @@ namespace LanteVel
 		
  			get 
 			{
-				EkScanInfo Result;
-				Result = GetCurrentScanInfo();
-				return Result;
+				return GetCurrentScanInfo();
 			}
          
             
@@ -547,9 +495,7 @@ namespace LanteVel
 		
  			get 
 			{
-				EkScanInfo Result;
-				Result = GetTopScanInfo();
-				return Result;
+				return GetTopScanInfo();
 			}
          
             
@@ -561,9 +507,7 @@ namespace LanteVel
 		
  			get 
 			{
-				EkRtf Result;
-				Result = FOwnerReport;
-				return Result;
+				return FOwnerReport;
 			}
          
             
@@ -575,9 +519,7 @@ namespace LanteVel
 
 		protected internal int GetCurrentScanNum()
 		{
-			int Result;
-			Result = FScLevel>0 ? FScanNum[FScLevel-1] : 0;
-			return Result;
+			return FScLevel>0 ? FScanNum[FScLevel-1] : 0;
 		}
 
 		protected internal EkScanInfo GetCurrentScanInfo()
@@ -592,23 +534,17 @@ namespace LanteVel
 
 		protected internal EkScanInfo GetTopScanInfo()
 		{
-			EkScanInfo Result;
-			Result=FArrScanInfo[FScanNum[FScLevel-1]-1];
-			return Result;
+			return FArrScanInfo[FScanNum[FScLevel-1]-1];
 		}//GetTopScanInfo
 
         protected internal int GetScanPnt()
 		{
-			int Result;
-			Result=FArrScanInfo[FNum-1].FScanPnt;
-			return Result;
+			return FArrScanInfo[FNum-1].FScanPnt;
 		}//GetScanPnt
 
 		protected internal int GetScanEntryPnt()
 		{
-			int Result;
-			Result=FArrScanInfo[FNum-1].FScanEntryPnt;
-			return Result;
+			return FArrScanInfo[FNum-1].FScanEntryPnt;
 		}//GetScanEntryPnt
 
 
@@ -776,9 +712,7 @@ namespace LanteVel
 
 		public bool LastManageResult()
 		{
-			bool Result;
-			Result = OwnerReport.ManageResult;
-			return Result;
+			return OwnerReport.ManageResult;
 		}//LastManageResult
 
 		public bool NotDataSetEof()

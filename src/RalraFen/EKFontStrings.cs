@@ -63,8 +63,7 @@ namespace RalraFen
 
     public string get_strings(int index)
     {
-      string GetStringResult = GetString(index);
-      return GetStringResult;
+      return GetString(index);
     }
 
     public bool Add(string s)

@@ -34,8 +34,7 @@ namespace RalraFen
 		{
 			get
 			{
-				byte[] Result = this.FMem;
-				return Result;
+				return this.FMem;
 			}
 		}
 		#endregion public byte[] Mem { get; }
@@ -45,8 +44,7 @@ namespace RalraFen
 		{
 			get
 			{
-				char Result = this.GetItem(index);
-				return Result;
+				return this.GetItem(index);
 			}
 			set
 			{
@@ -65,8 +63,7 @@ namespace RalraFen
 		#region protected internal char GetItem(int index)
 		protected internal char GetItem(int index)
 		{
-			char Result = Convert.ToChar(FMem[index]);
-			return Result;
+			return Convert.ToChar(FMem[index]);
 		}
 		#endregion protected internal char GetItem(int index)
 
