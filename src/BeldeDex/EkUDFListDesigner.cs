@@ -58,14 +58,12 @@ namespace BeldeDex
 		{
 			if (e.NewDesigner == null)
 				return;
-			object O = e.NewDesigner;
 		}
 		#endregion internal void eventService_ActiveDesignerChanged(object sender, ActiveDesignerEventArgs e)
 	
 		#region internal void ChangeService_ComponentChanged(object sender, ComponentChangedEventArgs e)
 		internal void ChangeService_ComponentChanged(object sender, ComponentChangedEventArgs e)
 		{
-			string.Format("{0}, {1}", e.Component, e.Member);
 		}
 		#endregion internal void ChangeService_ComponentChanged(object sender, ComponentChangedEventArgs e)
 

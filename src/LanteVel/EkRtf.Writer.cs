@@ -757,9 +757,6 @@ namespace LanteVel
 
 			// close pict
 			wr("}");
-
-			aRes = null;
-
 		}
 
 		protected internal void WritePictureEMF(System.Drawing.Image b1, ref BraviTo.EkFieldFormat fmt)
@@ -781,8 +778,6 @@ namespace LanteVel
 
 			// close pict
 			wr("}");
-
-			aRes = null;
 		}
 
 		protected internal void WriteGraphicRTF(int DataIndex, int FieldIndex, ref BraviTo.EkFieldFormat fmt, ref string soutrtf)
@@ -818,8 +813,6 @@ namespace LanteVel
 				{
 					b1.Dispose();
 				}
-				BinArr = null;
-				b2 = null;
 			}
 			wr(soutrtf);
 		}
@@ -1005,7 +998,6 @@ namespace LanteVel
 					LVar.AsString = s;
 					LVar.DataType = BraviTo.EkDataType.ekdtNumber;
 					s = LVar.AsString;
-					LVar = null;
 					WriteVarRTF(ref s, ref R.fmt, ref R.sout);
 
 					break;
