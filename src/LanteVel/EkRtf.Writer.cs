@@ -145,13 +145,13 @@ namespace LanteVel
 						{
 							CmSaveScanWhileItem(ref fldoutstr, ref MPar, Scs.ScCount + 1);
 							Scs.EnterScan(MCMpos, Pnt, scandata, PageTestMode, NoEofTestMode,
-							  true, sScanWhile, 0);
+							  true, sScanWhile, EkRules.eklngScan);
 						}
 						else
 						{
 							CmSaveScanItem(ref fldoutstr, ref MPar, Scs.ScCount + 1);
 							Scs.EnterScan(MCMpos, Pnt, scandata, PageTestMode, NoEofTestMode,
-							  false, "", 0);
+							  false, "", EkRules.eklngScan);
 						}
 
 						// if there was no BEGIN SCANDOCUMENT or BEGINSCAN before
@@ -176,7 +176,7 @@ namespace LanteVel
 							{
 								throw new Exception("Error: Scanentry not allowed after scanfooter: " + fldname);
 							}
-							if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, 1])
+							if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, EkRules.eklngScanEntry])
 							{
 								throw new Exception("Error: Scanentry is not expected: " + fldname);
 							}
@@ -309,7 +309,7 @@ namespace LanteVel
 							{
 								throw new Exception("Error: Scanfooter already exists for scan block: " + fldname);
 							}
-							if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, 2])
+							if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, EkRules.eklngScanFooter])
 							{
 								throw new Exception("Error: Scanfooter is not expected: " + fldname);
 							}
@@ -363,7 +363,7 @@ namespace LanteVel
 						// ENDSCAN keyword
 						if (Scs.ScLevel > 0)
 						{
-							if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, 3])
+							if (!FEkRules.EkBaseLangControl[Scs.CurrentTopScanInfo.EkLngId, EkRules.eklngEndScan])
 							{
 								throw new Exception("Error: Endscan is not expected: " + fldname);
 							}

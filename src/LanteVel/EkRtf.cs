@@ -309,11 +309,11 @@ namespace LanteVel
                 CmSaveEnd();
                 if(Scs.ScLevel > 0)
                 {
-                    if(Scs.CurrentTopScanInfo.EkLngId == 0 || Scs.CurrentTopScanInfo.EkLngId == 1 ||
-                            (Scs.CurrentTopScanInfo.EkLngId == 2))
+                    if(Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngScan || Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngScanEntry ||
+                            (Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngScanFooter))
                         throw (new System.Exception("Nesting error - endscan expected, but end of document found"));
-                    if(Scs.CurrentTopScanInfo.EkLngId == 4 || Scs.CurrentTopScanInfo.EkLngId == 5 ||
-                            (Scs.CurrentTopScanInfo.EkLngId == 7))
+                    if(Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngIf || Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngElse ||
+                            (Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngElsIf))
                         throw (new System.Exception("Endif expected, but end of document found"));
                 }
                 
