@@ -20,6 +20,15 @@ namespace AldaTec
                 return FOwnerBaseReport;
             }
         }
+        // the owner's number settings; "." and the invariant format for a variable without a report
+        internal NumberFormatInfo NumberFormat()
+        {
+            return OwnerBaseReport != null ? OwnerBaseReport.NumberFormat() : CultureInfo.InvariantCulture.NumberFormat;
+        }
+        internal string DecimalSeparator()
+        {
+            return OwnerBaseReport != null ? OwnerBaseReport.DecimalSeparator : ".";
+        }
         [Browsable(false)]
         public bool Local
         {
@@ -217,7 +226,7 @@ namespace AldaTec
         protected internal string GetAsString()
         {
                 string Result = this.FValue;
-                string MDecimalEr = OwnerBaseReport != null ? OwnerBaseReport.DecimalSeparator : ".";
+                string MDecimalEr = DecimalSeparator();
 
                 switch (DataType)
                 {
@@ -258,7 +267,7 @@ namespace AldaTec
         protected internal double GetAsFloat()
         {
                 string sa = this.FValue;
-                string MDecimalEr = OwnerBaseReport != null ? OwnerBaseReport.DecimalSeparator : "."; 
+                string MDecimalEr = DecimalSeparator(); 
 
                 string trm = sa.Trim();
 
@@ -278,13 +287,13 @@ namespace AldaTec
                     }
                 }
 
-                return Convert.ToDouble(sa, OwnerBaseReport != null ? OwnerBaseReport.NumberFormat() : CultureInfo.InvariantCulture.NumberFormat);
+                return Convert.ToDouble(sa, NumberFormat());
         }
 
         protected internal void SetAsFloat(double Value)
         {
-                string sa = Convert.ToString(new decimal(Value), OwnerBaseReport != null ? OwnerBaseReport.NumberFormat() : CultureInfo.InvariantCulture.NumberFormat);
-                string MDecimalEr = OwnerBaseReport != null ? OwnerBaseReport.DecimalSeparator : "."; 
+                string sa = Convert.ToString(new decimal(Value), NumberFormat());
+                string MDecimalEr = DecimalSeparator(); 
             
                 if (string.Compare(MDecimalEr,".") != 0)
                 {
