@@ -751,10 +751,10 @@ namespace AldaTec
           Result = Format("%s -%s", CurrSymbol, Value);
           break;
         case 13:
-          Result = Format("%s -%s", Value, CurrSymbol);
+          Result = Format("%s- %s", Value, CurrSymbol);
           break;
         case 14:
-          Result = Format("(%s- %s)", CurrSymbol, Value);
+          Result = Format("(%s %s)", CurrSymbol, Value);
           break;
         case 15:
           Result = Format("(%s %s)", Value, CurrSymbol);

@@ -73,7 +73,7 @@ namespace BeldeDex
 			Value = Value.Trim();
 			if (string.Compare(FName, Value) == 0)
 				return;
-			if (FOwnerCollection != null)
+			if (FOwnerCollection != null && string.Compare(FName, Value, true) != 0)
 				FOwnerCollection.CheckExceptionExistingName(Value);
 			if (string.Compare(Value, "") > 0 && CheckName(Value) == false)
 				throw new Exception("Illegal function name " + Value);

@@ -55,6 +55,9 @@ namespace BeldeDex
 		protected override void OnSet(int Index, object OldValue, object NewValue)
 		{
 			VerifyType(NewValue);
+			if (string.Compare((OldValue as EkUDF).FunctionName, (NewValue as EkUDF).FunctionName, true) != 0)
+				CheckExceptionExistingName((NewValue as EkUDF).FunctionName);
+			((EkUDF)(OldValue)).FOwnerCollection = null;
 		}
 		#endregion protected override void OnSet(int Index, object OldValue, object NewValue)
 

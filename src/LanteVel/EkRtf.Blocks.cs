@@ -584,7 +584,7 @@ namespace LanteVel
                 R += '}';
               prev = c;   
             };
-            return R;
+            return (R.Length < sLen) ? RemoveEmptyBrackets(R) : R;
         }
         /// <summary>
         /// If condition

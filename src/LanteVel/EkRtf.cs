@@ -923,7 +923,10 @@ namespace LanteVel
                     {
                         throw (new System.Exception("Failed to open report results. Error message: " + ex.Message));
                     }
-                    process.Dispose();
+                    finally
+                    {
+                        process.Dispose();
+                    }
 
                     if (get_OnFinished() == null)
                     {

@@ -517,7 +517,7 @@ namespace RalraFen
             // Инициализация переменных 
             int s = 1; 
             // Пройти таблицу и преобразовать ее в рабочую таблицу 
-            while(s < Count) 
+            while(s < Count - 1) 
             { 
                // 
                char c  = ' '; 
@@ -625,7 +625,7 @@ namespace RalraFen
  
             int s = 1; 
             // Пройти таблицу и преобразовать ее в рабочую таблицу 
-            while(s < Count) 
+            while(s < Count - 1) 
             { 
                // Найти начало группы 
                char c = ' '; 

@@ -80,6 +80,7 @@ namespace EkRtf.Tests
             const string t = "\\\\if(A.Qty > 2)\\\\\\par big\\par \\\\elsif(A.Qty = 2)\\\\\\par two\\par \\\\else\\\\\\par small\\par \\\\endif\\\\\\par ";
             Assert.Equal("two\\par big\\par E", Run("\\\\scan(A)\\\\\\par " + t + "\\\\endscan\\\\\\par E", Rtf.People()));
             Assert.Equal("c\\par E", Run("\\\\if(1 > 2)\\\\\\par a\\par \\\\elsif(1 > 3)\\\\\\par b\\par \\\\else\\\\\\par c\\par \\\\endif\\\\\\par E", Rtf.People()));
+            Assert.Equal("ab", Run("a\\\\if(1 > 2)\\\\{{\\b big}}\\\\endif\\\\b", Rtf.People()));
             Assert.Equal("a\\par E", Run("\\\\if(1 < 2)\\\\\\par a\\par \\\\if(2 < 1)\\\\\\par x\\par \\\\endif\\\\\\par \\\\endif\\\\\\par E", Rtf.People()));
         }
 

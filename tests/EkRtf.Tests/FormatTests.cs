@@ -47,6 +47,8 @@ namespace EkRtf.Tests
             Assert.Equal("\\lang1033 1,235E+06|\\lang1033 1234567,89|\\lang1033 1234567,89|\\lang1033 1 234 567,9|\\lang1033 1 234 567,89 EUR|"
                 + "\\lang1033 EUR -1 234,5|\\lang1033 1234567_89|\\lang1033 2#|\\lang1033 1_50|\\lang1033 |"
                 + "\\lang1033 3,000|\\lang1033 123456,78|\\lang1033 3,5|\\lang1033 2,5", Rtf.Body(Rtf.Run(r)));
+            r.NegCurrFormat = 13;
+            Assert.Contains("|\\lang1033 1 234,5- EUR|", Rtf.Run(r));
         }
 
         [Fact]

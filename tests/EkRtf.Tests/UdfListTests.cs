@@ -42,6 +42,11 @@ namespace EkRtf.Tests
             Assert.Equal("Illegal function name 2abc", Assert.Throws<Exception>(() => other.FunctionName = "2abc").Message);
             Assert.Throws<Exception>(() => other.FunctionName = "a-b");
             Assert.Equal("Other", other.FunctionName);
+            other.FunctionName = "OTHER";
+            Assert.Equal("OTHER", other.FunctionName);
+            Assert.Throws<Exception>(() => list.Functions[1] = new EkUDF { FunctionName = "twice" });
+            list.Functions[1] = new EkUDF { FunctionName = "Third" };
+            Assert.Null(other.OwnerCollection);
             Assert.Throws<Exception>(() => list.Functions.Insert(0, null));
         }
     }
